@@ -1,0 +1,18 @@
+using Evritra.CertificateValidation;
+
+namespace VersaAIPlusCertificateValidator
+{
+    public class PipeCertificateValidator : IPipeCertificateValidator
+    {
+        public PipeCertificateValidator()
+        {
+        }
+
+        public bool AssertDigitalSignatureIsValid(string filePath)
+        {
+            // Only TrustStatus.VALID yields true; every other trust status returned for the file
+            // yields false.
+            return FileValidator.GetTrustStatus(filePath) == TrustStatus.VALID;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace AOP
+{
+    using System;
+
+
+    /// <summary>
+    /// Inherited = true lets overriding methods keep a base method's aspect.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = true)]
+    public abstract class AopAttribute : Attribute
+    {
+        public abstract void OnEntry(object[] arguments);
+
+        public abstract void OnExit(object returnValue);
+    }
+}

@@ -1,0 +1,7 @@
+namespace BelroVan.Common
+{
+    public class AIPlusBizConfig
+    {
+        public bool Enabled { get; set; }
+    }
+}

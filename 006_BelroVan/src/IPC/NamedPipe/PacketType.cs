@@ -1,0 +1,11 @@
+namespace BelroVan.IPC.NamedPipe
+{
+    public enum PacketType
+    {
+        /// <summary>
+        /// Request is 0 and is also the default.
+        /// </summary>
+        Request = 0,
+        Response,
+    }
+}
