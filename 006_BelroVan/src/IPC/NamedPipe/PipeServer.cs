@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
-using IxvadorAIPlusLog;
+using VersaAIPlusLog;
 
-using IxvadorAIPlusCertificateValidator;
+using VersaAIPlusCertificateValidator;
 using System.Security;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -27,6 +27,16 @@ namespace BelroVan.IPC.NamedPipe
         public PipePacketHeader Header { get; set; }
 
         public byte[] Body { get; set; }
+
+        public byte[] ToBytes()
+        {
+            var body = Body ?? new byte[0];
+            var data = new byte[Defines.HeaderLength + body.Length];
+            int index = 0;
+            AppendBytes(Header.ToBytes(), data, ref index);
+            AppendBytes(body, data, ref index);
+            return data;
+        }
 
         public static void AppendBytes(byte[] source, byte[] destination, ref int indexInDestination)
         {

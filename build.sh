@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Installs what the parts need (Mono from Debian's packages), builds every part and runs the tests.
+set -euo pipefail
+cd "$(dirname "$0")"
+if ! command -v mono-service >/dev/null || ! command -v signcode >/dev/null; then
+    apt-get update -qq
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-devel >/dev/null
+fi
+dotnet build VersaAIPlus.slnx -nologo -v q
+packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
+export MONO_IOMAP=all
+out=$(mktemp)
+status=0
+mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -noshadow | tee "$out" || status=$?
+# The runner's summary as one plain line: N passed, N failed.
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$out" \
+    | awk '{ print "tests: " $1 - $2 - $3 - $4 " passed, " $2 + $3 " failed, " $4 " skipped" }'
+rm -f "$out"
+exit $status
