@@ -7,7 +7,7 @@ namespace AppNaviDBReader
 {
     public static class Program
     {
-        private static readonly string AppDataPath = @"C:\ProgramData\ExampleVendor\AICM";
+        private static readonly string AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExampleVendor", "AICM");
         private static readonly string PreinstalledAppsFileName = "PreinstalledApps.json";
         private static readonly string PreinstalledAppsFilePath = Path.Combine(AppDataPath, PreinstalledAppsFileName);
 
