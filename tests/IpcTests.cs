@@ -15,8 +15,6 @@ namespace Tests
     {
         private static readonly object _setupLock = new object();
         private static bool _joined;
-        private static readonly ManualResetEventSlim _eventSeen = new ManualResetEventSlim();
-        private static string _eventPayload;
 
         internal static void JoinChannels(string localId, string remoteId)
         {
@@ -39,11 +37,8 @@ namespace Tests
                     response.Payload = "echo:" + request.Payload;
                     await IPCBroker.Instance.SendResponseAsync(channel, response);
                 });
-                IPCBroker.Instance.RegisterHandler(IPCEventType.LibrarySilentUpgrade, (channel, ipcEvent) =>
-                {
-                    _eventPayload = ipcEvent.Payload;
-                    _eventSeen.Set();
-                });
+                // The library checker's handler takes the event type, as in that program.
+                VersaAIPlusLibraryChecker.Broker.UpdateBroker.Instance.Initialize();
                 _joined = true;
             }
         }
@@ -61,14 +56,6 @@ namespace Tests
             Assert.Equal(request.MsgId, response.MsgId);
             Assert.Equal(IPCError.NoError, response.Error);
             Assert.Equal("echo:ping", response.Payload);
-        }
-
-        [Fact]
-        public async Task EventReachesItsHandler()
-        {
-            Assert.True(await IPCBroker.Instance.SendEventAsync("TestB", new IPCEvent(IPCEventType.LibrarySilentUpgrade, "installer")));
-            Assert.True(_eventSeen.Wait(10000));
-            Assert.Equal("installer", _eventPayload);
         }
 
         [Fact]

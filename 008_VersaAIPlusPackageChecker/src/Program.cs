@@ -4,13 +4,12 @@ using System.Threading.Tasks;
 using BelroVan.IPC;
 using BelroVan.IPC.Protocol.Update;
 using BelroVan.IPC.NamedPipe;
-using BelroVan.IPC.Event;
+using BelroVan.Defines;
 using BelroVan.Util;
 using VersaAIPlusLog;
 
 using VersaAIPlusPackageChecker.Core;
 using VersaAIPlusPackageChecker.Broker;
-using Windows.Media.Devices;
 
 namespace VersaAIPlusPackageChecker
 {

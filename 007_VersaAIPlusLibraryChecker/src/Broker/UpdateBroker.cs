@@ -19,7 +19,7 @@ namespace VersaAIPlusLibraryChecker.Broker
 
         public int Initialize()
         {
-            IPCBroker.Instance.RegisterHandler(IPCEventType.LibrarySilentInstall, LibrarySilentUpgradeEventHandler);
+            IPCBroker.Instance.RegisterHandler(IPCEventType.LibrarySilentUpgrade, LibrarySilentUpgradeEventHandler);
             return 0;
         }
 

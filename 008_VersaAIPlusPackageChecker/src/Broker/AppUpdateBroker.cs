@@ -4,6 +4,7 @@ using VersaAIPlusLog;
 using BelroVan.IPC;
 using BelroVan.IPC.Protocol.Update;
 using BelroVan.Util;
+using BelroVan.Defines;
 using System.Threading.Tasks;
 
 namespace VersaAIPlusPackageChecker.Broker
@@ -32,7 +33,7 @@ namespace VersaAIPlusPackageChecker.Broker
                 {
                     LibraryInstallerPath = installerPath
                 });
-                var ipcEvent = new IPCEvent(IPCEventType.LibrarySilentInstall, dataJson);
+                var ipcEvent = new IPCEvent(IPCEventType.LibrarySilentUpgrade, dataJson);
                 result = await IPCBroker.Instance.SendEventAsync(IPCAppIDs.IPCAppID_LibraryChecker, ipcEvent);
             }
             catch (Exception ex)

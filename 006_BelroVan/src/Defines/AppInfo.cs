@@ -1,0 +1,17 @@
+using System.IO;
+
+namespace BelroVan.Defines
+{
+    public static class AppInfo
+    {
+        /// <summary>
+        /// The store app's process name, as the service's UIMonitor looks for it.
+        /// </summary>
+        public const string UWPProcessName = "VersaAIPlusUWP";
+
+        /// <summary>
+        /// The folder that holds the checkers: the one this library is installed in beside them.
+        /// </summary>
+        public static readonly string LibraryInstallPath = Path.GetDirectoryName(typeof(AppInfo).Assembly.Location);
+    }
+}
