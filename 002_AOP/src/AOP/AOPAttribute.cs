@@ -9,7 +9,7 @@ namespace AOP
     [AttributeUsage(AttributeTargets.Method, Inherited = true)]
     public abstract class AopAttribute : Attribute
     {
-        public abstract void OnEntry(object[] arguments);
+        public abstract void OnEntry(params object[] arguments);
 
         public abstract void OnExit(object returnValue);
     }

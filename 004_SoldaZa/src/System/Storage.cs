@@ -427,6 +427,18 @@ namespace SoldaZa.System
         }
 
 
+        /// <summary>
+        /// HDD warnings found by comparing SMART readings with thresholds and with a baseline.
+        /// </summary>
+        public struct DiskError
+        {
+            public bool HDDReallocatedSectorError;
+            public bool HDDReallocatedSectorAddError;
+            public bool HDDPowerOnHoursError;
+            public bool HDDCalibrationRetryAddError;
+            public bool HDDWriteCountError;
+        }
+
         public struct HDDSmartInfo
         {
             public long ReallocatedSectorCount;

@@ -1,4 +1,4 @@
-using SoldaZa.System.Mouse;
+using static SoldaZa.System.Mouse;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,8 +10,8 @@ using Windows.Devices.Bluetooth;
 
 using Windows.Devices.Enumeration;
 
-using SoldaZa.System.Bluetooth;
-using SoldaZa.System.Mouse;
+using static SoldaZa.System.Bluetooth;
+using static SoldaZa.System.Mouse;
 
 namespace SoldaZa.Utils
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using SoldaZa.System.Storage;
+using static SoldaZa.System.Storage;
 using System.IO;
 using System.Management;
 using Newtonsoft.Json;

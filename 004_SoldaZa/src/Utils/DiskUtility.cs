@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
-using SoldaZa.System.Storage;
+using static SoldaZa.System.Storage;
 
 namespace SoldaZa.Utils
 {

@@ -6,7 +6,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
-using SoldaZa.System.OpticalDisc;
+using static SoldaZa.System.OpticalDisc;
 
 namespace SoldaZa.Utils
 {

@@ -1,4 +1,4 @@
-using SoldaZa.System.OpticalDrive;
+using static SoldaZa.System.OpticalDrive;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-using SoldaZa.AOP;
-using SoldaZa.Log;
+using AOP;
 using Microsoft.Win32;
 using System;
 

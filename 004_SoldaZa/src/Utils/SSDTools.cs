@@ -1,5 +1,5 @@
 using System;
-using SoldaZa.System.Storage;
+using static SoldaZa.System.Storage;
 
 namespace SoldaZa.Utils
 {

@@ -1,4 +1,4 @@
-using SoldaZa.System.Storage;
+using static SoldaZa.System.Storage;
 using System;
 using System.Collections.Generic;
 using System.Management;
