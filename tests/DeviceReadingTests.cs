@@ -1,0 +1,74 @@
+using System.Linq;
+using SoldaZa.System;
+using SoldaZa.User;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// SoldaZa's WMI and native readings, from a description the test writes.
+    /// </summary>
+    [Collection("Machine")]
+    public class DeviceReadingTests
+    {
+        private const string Storage = @"'wmi': { 'root\\Microsoft\\Windows\\Storage': { 'MSFT_PhysicalDisk': [
+            { 'DeviceId': '0', 'SerialNumber': 'HDD-1', 'BusType': { 'UInt16': 11 } },
+            { 'DeviceId': '1', 'SerialNumber': 'USB-1', 'BusType': { 'UInt16': 7 } } ] } }";
+
+        [Fact]
+        public void SmartInfoComesFromStorageWmiAndTheNativeReader()
+        {
+            MachineDescription.Use("{" + Storage + ", 'native': { 'GetHDDSmartInfo': [ [ 60, 10002, 5, 7 ] ] } }");
+            var disk = SoldaZa.System.Storage.GetDiskSmartInfo().Single();
+            Assert.Equal("HDD-1", disk.SerialNumber);
+            Assert.Equal(SoldaZa.System.Storage.DiskType.HDD, disk.DiskType);
+            Assert.Equal(60, disk.HDDSmartInfo.ReallocatedSectorCount);
+            Assert.True(SoldaZa.System.Storage.IsHDDPowerOnHoursTooLong());
+
+            MachineDescription.Use("{" + Storage + ", 'native': { 'GetHDDSmartInfo': [ [ 60, 10001, 5, 7 ] ] } }");
+            Assert.False(SoldaZa.System.Storage.IsHDDPowerOnHoursTooLong());
+        }
+
+        [Fact]
+        public void KeyboardAndCDRomFollowTheirWmiInstances()
+        {
+            MachineDescription.Use(@"{ 'wmi': { 'root\\cimv2': { 'Win32_Keyboard': [ { 'Name': 'Keyboard' } ], 'Win32_CDROMDrive': [ { 'Drive': 'D:' } ] } } }");
+            Assert.True(Keyboard.HasKeyboardDevice());
+            Assert.True(OpticalDrive.HasCDRomDrive());
+            MachineDescription.Use("{}");
+            Assert.False(Keyboard.HasKeyboardDevice());
+            Assert.False(OpticalDrive.HasCDRomDrive());
+        }
+
+        [Fact]
+        public void CatErrIsReportedOnceThenCleared()
+        {
+            MachineDescription.Use("{ 'native': { 'EcfcGetCapabilities': 4294967295, 'EcfcReadCATERR': 2 } }");
+            Assert.True(BiosExtIF.HasCATERR());
+            Assert.False(BiosExtIF.HasCATERR());
+            MachineDescription.Use("{ 'native': { 'EcfcGetCapabilities': 4294967295, 'EcfcReadCATERR': 1 } }");
+            Assert.False(BiosExtIF.HasCATERR());
+        }
+
+        [Fact]
+        public void VolumeIsTooHighAboveTheRegistryThreshold()
+        {
+            MachineDescription.Use("{ 'native': { 'GetMasterVolumeLevel': 0.75 } }");
+            Assert.Equal(75, Sound.GetVolumeLevel());
+            // The default upper threshold is 70.
+            Assert.True(Sound.IsVolumeTooHigh());
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\NEC\DranovioSupport\ThresholdValue"))
+            {
+                key.SetValue("VolumeUpperThresholdValue", 80);
+            }
+            try
+            {
+                Assert.False(Sound.IsVolumeTooHigh());
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\NEC\DranovioSupport", false);
+            }
+        }
+    }
+}
