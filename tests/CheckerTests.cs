@@ -85,22 +85,6 @@ namespace Tests
             }
         }
 
-        /// <summary>
-        /// A program that records the arguments it was started with beside itself.
-        /// </summary>
-        private static string BuildInstaller()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "aicm-installer-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var source = Path.Combine(folder, "installer.cs");
-            File.WriteAllText(source, "class Installer { static void Main(string[] a) { System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", a)); } }");
-            using (var mcs = Process.Start(new ProcessStartInfo("mcs", "-out:\"" + Path.Combine(folder, "installer.exe") + "\" \"" + source + "\"") { UseShellExecute = false }))
-            {
-                mcs.WaitForExit();
-            }
-            return Path.Combine(folder, "installer.exe");
-        }
-
         private static async Task<bool> SendInstallEvent(string installerPath)
         {
             IpcTests.JoinChannels("TestA", "TestB");
@@ -112,7 +96,7 @@ namespace Tests
         [Fact]
         public async Task LibraryCheckerRunsOnlyASignedInstallerSilently()
         {
-            var installer = BuildInstaller();
+            var installer = Programs.Build("installer", "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));");
             var signed = Signing.Copy(installer, "VersaAIPlusLibrary_x64.exe", true);
             Assert.True(await SendInstallEvent(signed));
             Assert.Equal("/SP- /VERYSILENT /NORESTART /SUPPRESSMSGBOXES /SILENTUPDATE /NOCLOSEAPPLICATIONS /LOG", File.ReadAllText(signed + ".args"));

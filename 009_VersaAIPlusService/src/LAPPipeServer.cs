@@ -156,7 +156,7 @@ namespace VersaAIPlusService
         /// </summary>
         private PipePacket _pipeServer_RequestReceived(PipePacket request)
         {
-            PipePacket response = PipePacket.GenerateResponsePacket(ResponseStatus.OK, null);
+            PipePacket response = PipePacket.GenerateResponsePacket(ResponseStatus.Success, null);
             try
             {
                 if (request != null && request.Body != null && request.Body.Length > 0)
@@ -181,7 +181,7 @@ namespace VersaAIPlusService
                                     IPCResponse ipcResponse = requestHandlers[ipcRequest.Type](this, ipcRequest);
                                     IPCMessage responseMessage = new IPCMessage(IPCMessageType.Response, Base64Converter.ToBase64(JsonConverter.ToJson(ipcResponse)));
                                     byte[] body = Encoding.UTF8.GetBytes(JsonConverter.ToJson(responseMessage));
-                                    response = PipePacket.GenerateResponsePacket(ResponseStatus.OK, body);
+                                    response = PipePacket.GenerateResponsePacket(ResponseStatus.Success, body);
                                 }
                             }
                         }

@@ -45,6 +45,7 @@ namespace VersaAIPlusService
                 FileSizeRollOverKb = 5 * 1024,
                 ApplicationDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CALTETIX\\AICM")
             });
+            SoldaZa.Utils.LogManager.Logger = new SoldaZaLogger();
         }
 
         protected override void OnStart(string[] args)

@@ -17,5 +17,14 @@ namespace BelroVan.IPC
         ErrorFolderNotExist = 9,
         ErrorInvalidRequest = 10,
         ErrorLibraryInstallFailed = 11,
+        RebootRequired = 12,
+
+        // Names the handlers use for the same outcomes.
+        Success = NoError,
+        OperationSuccessfulNoAdditionalInformation = NoError,
+        UnknownError = ErrorUnknown,
+        OperationFailedUnspecified = ErrorUnknown,
+        GeneralException = ErrorUnknown,
+        InternalError = ErrorUnknown,
     }
 }

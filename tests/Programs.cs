@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Tests
+{
+    internal static class Programs
+    {
+        /// <summary>
+        /// A running process of the given name (a copy of sleep): Mono names a process after its
+        /// binary, so a program run by mono would be named "mono-sgen".
+        /// </summary>
+        public static Process StartNamed(string name)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "aicm-process-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var path = Path.Combine(folder, name);
+            File.Copy("/bin/sleep", path);
+            return Process.Start(new ProcessStartInfo(path, "300") { UseShellExecute = false });
+        }
+
+        /// <summary>
+        /// Compiles a small program NAME.exe whose Main(string[] args) runs the given statements.
+        /// </summary>
+        public static string Build(string name, string statements)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "aicm-program-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var source = Path.Combine(folder, name + ".cs");
+            var program = Path.Combine(folder, name + ".exe");
+            File.WriteAllText(source, "class Program { static void Main(string[] args) { " + statements + " } }");
+            using (var mcs = Process.Start(new ProcessStartInfo("mcs", "-out:\"" + program + "\" \"" + source + "\"") { UseShellExecute = false }))
+            {
+                mcs.WaitForExit();
+            }
+            return program;
+        }
+    }
+}
