@@ -5,12 +5,14 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Machine")]
     public class AppNaviDBReaderTests
     {
         [Fact]
         public void MainReplacesTheFileWithTheAppList()
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "ExampleVendor", "AICM", "PreinstalledApps.json");
+            // The file the background app reads.
+            var path = BelroVan.Defines.Settings.PreinstalledAppsPath;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "old");
             AppNaviDBReader.Program.Main();

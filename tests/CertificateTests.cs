@@ -3,6 +3,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Machine")]
     public class CertificateTests
     {
         [Fact]

@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Machine")]
     public class CheckerTests
     {
         /// <summary>
@@ -87,7 +88,7 @@ namespace Tests
 
         private static async Task<bool> SendInstallEvent(string installerPath)
         {
-            IpcTests.JoinChannels("TestA", "TestB");
+            IpcTests.JoinChannels();
             var payload = JsonConverter.ToJson(new LibrarySilentInstallEvent { LibraryInstallerPath = installerPath });
             // The handler runs before the event is acknowledged, so the install is done on return.
             return await IPCBroker.Instance.SendEventAsync("TestB", new IPCEvent(IPCEventType.LibrarySilentUpgrade, payload));

@@ -3,20 +3,26 @@ using System.Threading;
 using System.Threading.Tasks;
 using BelroVan.IPC;
 using BelroVan.IPC.NamedPipe;
+using BelroVan.IPC.Protocol.AppInfo;
+using BelroVan.Util;
+using Microsoft.Win32;
+using VersaAIPlusBackground.Core;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
     /// Two channels joined to the process's IPCBroker, each the other's peer, as two programs
-    /// join theirs.
+    /// join theirs: TestB plays the background app (its brokers initialized as App does), TestA
+    /// the store app.
     /// </summary>
+    [Collection("Machine")]
     public class IpcTests
     {
         private static readonly object _setupLock = new object();
         private static bool _joined;
 
-        internal static void JoinChannels(string localId, string remoteId)
+        internal static void JoinChannels()
         {
             lock (_setupLock)
             {
@@ -24,58 +30,76 @@ namespace Tests
                 {
                     return;
                 }
-                foreach (var ids in new[] { new[] { localId, remoteId }, new[] { remoteId, localId } })
+                foreach (var ids in new[] { new[] { "TestA", "TestB" }, new[] { "TestB", "TestA" } })
                 {
                     var channel = new NamedPipeChannel();
                     Assert.Equal(0, channel.Initialize(ids[0], ids[1], false));
                     Assert.Equal(0, channel.Start());
                     IPCBroker.Instance.AddChannel(channel);
                 }
-                IPCBroker.Instance.RegisterHandler(IPCRequestType.GetLibraryInfo, async (channel, request) =>
-                {
-                    var response = IPCResponse.GenerateResponseForRequest(request);
-                    response.Payload = "echo:" + request.Payload;
-                    await IPCBroker.Instance.SendResponseAsync(channel, response);
-                });
-                // The library checker's handler takes the event type, as in that program.
+                AppInfoBroker.Instance.Initialize();
+                DeviceInfoBroker.Instance.Initialize();
+                InputSimulator.Instance.Initialize();
+                LibraryInstallBroker.Instance.Initialize();
+                OpenLocalFile.Instance.Initialize();
+                ProcessBroker.Instance.Initialize();
+                // The library checker's handler takes the install event, as in that program.
                 VersaAIPlusLibraryChecker.Broker.UpdateBroker.Instance.Initialize();
                 _joined = true;
             }
         }
 
-        public IpcTests()
+        internal static async Task<IPCResponse> Request(IPCRequestType type, string payload)
         {
-            JoinChannels("TestA", "TestB");
+            JoinChannels();
+            var request = new IPCRequest(type, payload);
+            var response = await IPCBroker.Instance.SendRequestAsync("TestB", request, new CancellationTokenSource(20000).Token);
+            Assert.Equal(request.MsgId, response.MsgId);
+            return response;
         }
 
         [Fact]
-        public async Task RequestIsAnsweredWithItsId()
+        public async Task LibraryInfoIsAnsweredWithTheRequestsId()
         {
-            var request = new IPCRequest(IPCRequestType.GetLibraryInfo, "ping");
-            var response = await IPCBroker.Instance.SendRequestAsync("TestB", request, new CancellationTokenSource(10000).Token);
-            Assert.Equal(request.MsgId, response.MsgId);
-            Assert.Equal(IPCError.NoError, response.Error);
-            Assert.Equal("echo:ping", response.Payload);
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + LibraryVersionUtil.LibraryUninstallKeyPath, "DisplayVersion", "2.1.0.5");
+            try
+            {
+                var response = await Request(IPCRequestType.GetLibraryInfo, "");
+                Assert.Equal(IPCError.Success, response.Error);
+                var info = response.Payload.FromJson<GetLibraryInfoResponse>();
+                Assert.True(info.IsInstalled);
+                Assert.Equal("2.1.0.5", info.Version);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(LibraryVersionUtil.LibraryUninstallKeyPath, false);
+            }
         }
 
         [Fact]
         public async Task UnregisteredRequestIsUnsupported()
         {
-            var request = new IPCRequest(IPCRequestType.OpenLocalHtmlFile, "");
-            var response = await IPCBroker.Instance.SendRequestAsync("TestB", request, new CancellationTokenSource(10000).Token);
-            Assert.Equal(IPCError.ErrorUnsupport, response.Error);
+            Assert.Equal(IPCError.ErrorUnsupport, (await Request(IPCRequestType.StartMonitor, "")).Error);
         }
 
         [Fact]
         public async Task CancelledWaitIsTimeout()
         {
-            // No handler answers on TestA's side of this type, but the send succeeds; the wait is
-            // cut by the token.
-            IPCBroker.Instance.RegisterHandler(IPCRequestType.GetAppAvailability, (channel, request) => { });
-            var request = new IPCRequest(IPCRequestType.GetAppAvailability, "");
-            var response = await IPCBroker.Instance.SendRequestAsync("TestB", request, new CancellationTokenSource(500).Token);
-            Assert.Equal(request.MsgId, response.MsgId);
-            Assert.Equal(IPCError.ErrorTimeout, response.Error);
+            JoinChannels();
+            // TestC's pipe acknowledges every message and answers none.
+            using (var server = new PipeServer())
+            {
+                server.RequestReceived += packet => PipePacket.GenerateResponsePacket(ResponseStatus.Success);
+                Assert.Equal(0, server.Initialize(Utils.GeneratePipeName("TestC", "TestA"), false));
+                var channel = new NamedPipeChannel();
+                channel.Initialize("TestA", "TestC", false);
+                channel.Start();
+                IPCBroker.Instance.AddChannel(channel);
+                var request = new IPCRequest(IPCRequestType.GetLibraryInfo, "");
+                var response = await IPCBroker.Instance.SendRequestAsync("TestC", request, new CancellationTokenSource(500).Token);
+                Assert.Equal(request.MsgId, response.MsgId);
+                Assert.Equal(IPCError.ErrorTimeout, response.Error);
+            }
         }
 
         [Fact]

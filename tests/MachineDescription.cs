@@ -3,13 +3,16 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
-    /// Tests that set the machine description (STUBS_MACHINE, one per process) run one at a time.
+    /// The tests share one process's machine description (STUBS_MACHINE), IPC broker and
+    /// service, so they run one at a time; the service runs for the whole collection.
     /// </summary>
     [CollectionDefinition("Machine")]
-    public class MachineCollection
+    public class MachineCollection : ICollectionFixture<ServiceFixture>
     {
     }
 
@@ -19,6 +22,7 @@ namespace Tests
         /// Every description keeps these Bluetooth devices: SoldaZa keeps its first enumeration.
         /// </summary>
         private const string Base = @"{
+            'currentPackage': { 'familyName': 'B3CD3740.VersaAIPlus_md25j3s46526j' },
             'radios': [ { 'kind': 'Bluetooth', 'state': 'On' }, { 'kind': 'WiFi', 'state': 'On' } ],
             'bluetoothDevices': [
                 { 'id': 'BLE#mouse', 'name': 'Mouse', 'glyphIcon': 'x-3074', 'le': true, 'connected': true, 'paired': true, 'batteryLevel': 12 },

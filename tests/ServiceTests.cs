@@ -45,6 +45,7 @@ namespace Tests
 
         public ServiceFixture()
         {
+            MachineDescription.Use("{}");
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\AICM\TestMode", "IsServicePipeSecurityEnable", 0);
             Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\Setup", false);
             Directory.CreateDirectory(DataFolder);
@@ -63,7 +64,7 @@ namespace Tests
     }
 
     [Collection("Machine")]
-    public class ServiceTests : IClassFixture<ServiceFixture>
+    public class ServiceTests
     {
         private static IPCResponse Send(IPCRequestType type, object payload)
         {

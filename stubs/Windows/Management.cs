@@ -1,6 +1,6 @@
 // Stand-in for System.Management (WMI), which throws NotImplementedException for every query
 // under Mono. It answers the WQL that the parts send (SELECT * or a property list FROM a class,
-// with an optional WHERE Property = 'value' [AND ...]) from the machine description's "wmi":
+// with an optional WHERE Property = 'value' or number [AND ...]) from the machine description's "wmi":
 // { "<namespace>": { "<Class>": [ { "Property": value, ... } ] } }, namespaces written as
 // "root\\cimv2" (the default) or "root\\wmi". An instance's "__related": { "<Class>": [ ... ] }
 // lists the instances GetRelated returns.
@@ -227,7 +227,7 @@ namespace System.Management
     public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Wql = new Regex(@"^\s*SELECT\s+(?<props>.+?)\s+FROM\s+(?<class>\w+)(\s+WHERE\s+(?<where>.+?))?\s*$", RegexOptions.IgnoreCase);
-        private static readonly Regex Condition = new Regex(@"(?<prop>\w+)\s*=\s*'(?<value>(\\.|[^'])*)'", RegexOptions.IgnoreCase);
+        private static readonly Regex Condition = new Regex(@"(?<prop>\w+)\s*=\s*('(?<value>(\\.|[^'])*)'|(?<value>-?\d+))", RegexOptions.IgnoreCase);
         private readonly string _scope;
         private readonly string _query;
 

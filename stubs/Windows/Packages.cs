@@ -1,7 +1,9 @@
 // Stand-in for WinRT's Windows.ApplicationModel (Package), Windows.Management.Deployment
 // (PackageManager) and Windows.Storage (StorageFolder). The installed packages are the machine
 // description's "packages" (Stubs.Machine): name, fullName, familyName, displayName,
-// version "a.b.c.d", architecture, installedDate, installedLocation.
+// version "a.b.c.d", architecture, installedDate, installedLocation. The package this process
+// belongs to is "currentPackage" (same fields); with none, the process has no package, and
+// Package.Current throws as it does on Windows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +25,8 @@ namespace Windows.System
 
 namespace Windows.Storage
 {
+    using Windows.ApplicationModel;
+
     public class StorageFolder
     {
         public StorageFolder(string path)
@@ -31,6 +35,25 @@ namespace Windows.Storage
         }
 
         public string Path { get; }
+    }
+
+    /// <summary>
+    /// The current package's data; its local folder is created under LocalApplicationData as
+    /// Packages\&lt;family name&gt;\LocalState, where Windows keeps it.
+    /// </summary>
+    public class ApplicationData
+    {
+        public static ApplicationData Current { get; } = new ApplicationData();
+
+        public StorageFolder LocalFolder
+        {
+            get
+            {
+                var path = global::System.IO.Path.Combine(global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData), "Packages", Package.Current.Id.FamilyName, "LocalState");
+                global::System.IO.Directory.CreateDirectory(path);
+                return new StorageFolder(path);
+            }
+        }
     }
 }
 
@@ -62,6 +85,19 @@ namespace Windows.ApplicationModel
         public string DisplayName { get; internal set; }
         public DateTimeOffset InstalledDate { get; internal set; }
         public StorageFolder InstalledLocation { get; internal set; }
+
+        public static Package Current
+        {
+            get
+            {
+                var current = Machine.Load()["currentPackage"];
+                if (current == null)
+                {
+                    throw new InvalidOperationException("The process has no package identity.");
+                }
+                return FromDescription(current);
+            }
+        }
 
         internal static Package FromDescription(JToken package)
         {

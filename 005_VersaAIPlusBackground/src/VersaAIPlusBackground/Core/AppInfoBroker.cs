@@ -27,28 +27,28 @@ namespace VersaAIPlusBackground.Core
         public int Initialize()
         {
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_LIBRARY_INFO_REQUEST,
+                IPCRequestType.GetLibraryInfo,
                 GetLibraryInfoHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_APP_AVAILABILITY_REQUEST,
+                IPCRequestType.GetAppAvailability,
                 GetAppAvailabilityHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_DRANOVIO_SUPPORT_INSTALL_STATE_REQUEST,
+                IPCRequestType.GetDranovioSupportInstallState,
                 GetDranovioSupportInstallStateHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_CLOSE_CHILD_PROCESS_REQUEST,
+                IPCRequestType.CloseChildProcess,
                 CloseChildProcessHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_PCSETTING2_INSTALL_STATE_REQUEST,
+                IPCRequestType.GetPCSettingTool2InstallState,
                 GetPCSettingTool2InstallStateHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_PCSETTING3_INSTALL_STATE_REQUEST,
+                IPCRequestType.GetPCSettingTool3InstallState,
                 GetPCSettingTool3InstallStateHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_GET_LOGXMLFILE_ENABLE_REQUEST,
+                IPCRequestType.GetLogXmlFileEnabled,
                 GetLogXmlFileEnabledHandler);
             IPCBroker.Instance.RegisterHandler(
-                IPCRequestType.BG_SET_LOGXMLFILE_ENABLE_REQUEST,
+                IPCRequestType.SetLogXmlFileEnabled,
                 SetLogXmlFileEnabledHandler);
             return 0;
         }

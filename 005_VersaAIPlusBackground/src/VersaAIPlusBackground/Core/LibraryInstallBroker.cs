@@ -31,7 +31,7 @@ namespace VersaAIPlusBackground.Core
 
         public int Initialize()
         {
-            IPCBroker.Instance.RegisterHandler(IPCRequestType.DepLibInstall, LibraryInstallHandle);
+            IPCBroker.Instance.RegisterHandler(IPCRequestType.LibraryInstall, LibraryInstallHandle);
 
             return 0;
         }

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using Lenovo.CertificateValidation;
+using Evritra.CertificateValidation;
 using BelroVan.Common;
 using BelroVan.Defines;
 using BelroVan.Util;

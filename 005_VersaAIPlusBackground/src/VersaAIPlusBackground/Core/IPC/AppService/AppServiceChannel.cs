@@ -10,6 +10,7 @@ using BelroVan.IPC.AppService;
 using VersaAIPlusLog;
 using Logger = VersaAIPlusLog.Logger;
 using BelroVan.Defines;
+using VersaAIPlusBackground.Utils;
 
 namespace VersaAIPlusBackground.Core.IPC.AppService
 {

@@ -1,0 +1,107 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BelroVan.Common;
+using BelroVan.Defines;
+using BelroVan.IPC;
+using BelroVan.IPC.Protocol.AppInfo;
+using BelroVan.IPC.Protocol.DeviceInfo;
+using BelroVan.Util;
+using Microsoft.Win32;
+using Windows.Storage;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The background app's handlers, asked by the store app's stand-in peer (TestA).
+    /// </summary>
+    [Collection("Machine")]
+    public class BackgroundTests
+    {
+        private const string TestModeKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\CALTETIX\AICM\TestMode";
+
+        [Fact]
+        public async Task AppIsAvailableOnlyWhereItsRegistryKeyExists()
+        {
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + AppInfo.AppRegistryRootPath, "Installed", 1);
+            var response = await IpcTests.Request(IPCRequestType.GetAppAvailability, "");
+            Assert.True(response.Payload.FromJson<GetAppAvailabilityResponse>().IsAppAvailableOnCurrentDevice);
+
+            Registry.LocalMachine.DeleteSubKeyTree(AppInfo.AppRegistryRootPath, false);
+            try
+            {
+                response = await IpcTests.Request(IPCRequestType.GetAppAvailability, "");
+                Assert.False(response.Payload.FromJson<GetAppAvailabilityResponse>().IsAppAvailableOnCurrentDevice);
+            }
+            finally
+            {
+                Registry.SetValue(TestModeKey, "IsServicePipeSecurityEnable", 0);
+            }
+        }
+
+        [Fact]
+        public async Task LogXmlSwitchIsSetThenReadAndABadValueFails()
+        {
+            Assert.Equal(IPCError.OperationSuccessfulNoAdditionalInformation, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "True")).Error);
+            Assert.Equal("True", (await IpcTests.Request(IPCRequestType.GetLogXmlFileEnabled, "")).Payload);
+            await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "False");
+            Assert.Equal("False", (await IpcTests.Request(IPCRequestType.GetLogXmlFileEnabled, "")).Payload);
+            Assert.Equal(IPCError.OperationFailedUnspecified, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "yes")).Error);
+        }
+
+        [Fact]
+        public async Task ProcessExistenceIsAskedByName()
+        {
+            using (var process = Programs.StartNamed("VersaAIPlusTestProcess"))
+            {
+                Assert.Equal("True", (await IpcTests.Request(IPCRequestType.IsProcessExistsByName, "VersaAIPlusTestProcess")).Payload);
+                process.Kill();
+            }
+            Assert.Equal("False", (await IpcTests.Request(IPCRequestType.IsProcessExistsByName, "VersaAIPlusNoSuchProcess")).Payload);
+        }
+
+        private static async Task<object[]> DeviceInfo(params string[] names)
+        {
+            var response = await IpcTests.Request(IPCRequestType.GetDeviceInfo, JsonConverter.ToJson(new GetDeviceInfoRequest { DeviceInfoNames = names.ToList() }));
+            Assert.Equal(IPCError.Success, response.Error);
+            var items = response.Payload.FromJson<GetDeviceInfoResponse>().DeviceInfos;
+            Assert.Equal(names, items.Select(item => item.InfoName));
+            return items.Select(item => item.GetValue()).ToArray();
+        }
+
+        [Fact]
+        public async Task DeviceInfoComesFromTheTestFileWhenEnabled()
+        {
+            var testFolder = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Test");
+            Directory.CreateDirectory(testFolder);
+            File.WriteAllText(Path.Combine(testFolder, "DeviceInfo.json"), JsonConverter.ToJson(new TestDeviceInfo { Model1 = "PC-TEST", VolumeLevel = 33, AppNameList = new[] { "A" } }));
+            Registry.SetValue(TestModeKey, "IsTestFileEnable", 1);
+            try
+            {
+                Assert.Equal(new object[] { "PC-TEST", 33, new[] { "A" } }, await DeviceInfo("Model1", "VolumeLevel", "AppNameList"));
+            }
+            finally
+            {
+                Registry.SetValue(TestModeKey, "IsTestFileEnable", 0);
+            }
+        }
+
+        [Fact]
+        public async Task DeviceInfoIsReadLocallyAndSystemNamesAskTheService()
+        {
+            MachineDescription.Use("{ 'native': { 'GetMasterVolumeLevel': 0.4, 'IsConnectedToInternet': true } }");
+            // Local readings come first, then the service's.
+            Assert.Equal(new object[] { 40, true }, await DeviceInfo("VolumeLevel", "IsConnectToInternet"));
+        }
+
+        [Fact]
+        public async Task PreinstalledAppsComeFromTheExportedFile()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Settings.PreinstalledAppsPath));
+            File.WriteAllText(Settings.PreinstalledAppsPath, JsonConverter.ToJson(new InstalledApps { PreinstalledApps = { "App One", "App Two" } }));
+            var response = await IpcTests.Request(IPCRequestType.GetPreinstalledApps, "");
+            Assert.Equal(new[] { "App One", "App Two" }, response.Payload.FromJson<GetPreinstalledAppsResponse>().PreinstalledApps);
+        }
+    }
+}
