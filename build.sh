@@ -13,7 +13,8 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
 export MONO_IOMAP=all
 out=$(mktemp)
 status=0
-mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -noshadow | tee "$out" || status=$?
+# In the test process itself: unloading a test AppDomain can hang Mono at the end of the run.
+timeout 900 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -noshadow -noappdomain | tee "$out" || status=$?
 # The runner's summary as one plain line: N passed, N failed.
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$out" \
     | awk '{ print "tests: " $1 - $2 - $3 - $4 " passed, " $2 + $3 " failed, " $4 " skipped" }'
