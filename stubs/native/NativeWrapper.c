@@ -153,41 +153,29 @@ int BrtcGetCapabilities(unsigned int *output) { return read_output("BrtcGetCapab
 int EcfcGetCapabilities(unsigned int *output) { return read_output("EcfcGetCapabilities", output); }
 int EcfcReadBATTERR(unsigned int *output) { return read_output("EcfcReadBATTERR", output); }
 
-int EcfcReadCATERR(unsigned int *output)
+/* A reading that a "clear" call has cleared reads as cleared_value. */
+static int read_clearable(const char *name, unsigned int *output, const int *cleared, unsigned int cleared_value)
 {
-    int listed = read_output("EcfcReadCATERR", output);
-    if (listed && caterr_cleared)
-        *output = 1;
+    int listed = read_output(name, output);
+    if (listed && *cleared)
+        *output = cleared_value;
     return listed;
 }
 
-int EcfcClearCATERR(unsigned int *output)
+static int clear_reading(const char *name, int *cleared, unsigned int *output)
 {
     unsigned int value;
-    if (!read_output("EcfcReadCATERR", &value))
+    if (!read_output(name, &value))
         return 0;
-    caterr_cleared = 1;
+    *cleared = 1;
     *output = 0;
     return 1;
 }
 
-int EcfcReadPostCode(unsigned int *output)
-{
-    int listed = read_output("EcfcReadPostCode", output);
-    if (listed && postcode_cleared)
-        *output = 0;
-    return listed;
-}
-
-int EcfcClearPostCode(unsigned int *output)
-{
-    unsigned int value;
-    if (!read_output("EcfcReadPostCode", &value))
-        return 0;
-    postcode_cleared = 1;
-    *output = 0;
-    return 1;
-}
+int EcfcReadCATERR(unsigned int *output) { return read_clearable("EcfcReadCATERR", output, &caterr_cleared, 1); }
+int EcfcClearCATERR(unsigned int *output) { return clear_reading("EcfcReadCATERR", &caterr_cleared, output); }
+int EcfcReadPostCode(unsigned int *output) { return read_clearable("EcfcReadPostCode", output, &postcode_cleared, 0); }
+int EcfcClearPostCode(unsigned int *output) { return clear_reading("EcfcReadPostCode", &postcode_cleared, output); }
 
 /* Network and input devices */
 int IsConnectedToInternet(void) { return read_flag("IsConnectedToInternet"); }
