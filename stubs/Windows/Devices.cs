@@ -306,7 +306,6 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
-        uint Length { get; }
     }
 
     public class Buffer : IBuffer
@@ -316,11 +315,6 @@ namespace Windows.Storage.Streams
         public Buffer(byte[] data)
         {
             Data = data;
-        }
-
-        public uint Length
-        {
-            get { return (uint)Data.Length; }
         }
     }
 }

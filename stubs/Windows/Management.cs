@@ -88,11 +88,6 @@ namespace System.Management
             get { return new PropertyData(propertyName, _owner[propertyName]); }
         }
 
-        public int Count
-        {
-            get { return _owner.Instance.Properties().Count(p => p.Name != "__related"); }
-        }
-
         public IEnumerator<PropertyData> GetEnumerator()
         {
             return _owner.Instance.Properties().Where(p => p.Name != "__related").Select(p => new PropertyData(p.Name, ManagementBaseObject.ToValue(p.Value))).GetEnumerator();

@@ -58,8 +58,6 @@ namespace WUApiLib
 
     public interface ISearchJob
     {
-        object AsyncState { get; }
-        bool IsCompleted { get; }
         void RequestAbort();
     }
 
@@ -115,8 +113,6 @@ namespace WUApiLib
 
         private class SearchJob : ISearchJob
         {
-            public object AsyncState { get; set; }
-            public bool IsCompleted { get { return Search.IsCompleted; } }
             public bool Aborted { get; private set; }
             public Task<SearchResult> Search { get; set; }
 
@@ -155,7 +151,7 @@ namespace WUApiLib
 
         public ISearchJob BeginSearch(string criteria, object onCompleted, object state)
         {
-            var job = new SearchJob { AsyncState = state };
+            var job = new SearchJob();
             job.Search = Task.Run(() => (SearchResult)Search(criteria));
             job.Search.ContinueWith(t => (onCompleted as ISearchCompletedCallback)?.Invoke(job, t.Result));
             return job;
