@@ -103,6 +103,24 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ServerDisposedRightAfterARequestLeavesTheProcessRunning()
+        {
+            // A wait begun on the closed pipe would throw from the callback and end the process.
+            for (int i = 0; i < 100; i++)
+            {
+                using (var server = new PipeServer())
+                {
+                    server.RequestReceived += packet => PipePacket.GenerateResponsePacket(ResponseStatus.Success);
+                    Assert.Equal(0, server.Initialize("DisposeRace" + i, false));
+                    var client = new PipeClient();
+                    client.Initialize("DisposeRace" + i);
+                    await client.SendRequestAsync(PipePacket.GenerateRequestPacket(new byte[] { 1 }));
+                }
+            }
+            await Task.Delay(500);
+        }
+
+        [Fact]
         public async Task OversizedBodyIsRefused()
         {
             var packet = PipePacket.GenerateRequestPacket(new byte[Defines.MaxBodyLength + 1]);

@@ -51,7 +51,7 @@ namespace Tests
             Directory.CreateDirectory(DataFolder);
             File.Delete(Path.Combine(DataFolder, "OOBECompleted"));
             File.Delete(Path.Combine(DataFolder, "OOBECompletedFlag"));
-            File.WriteAllText(Path.Combine(DataFolder, "FirstLaunch"), "");
+            File.Delete(Path.Combine(DataFolder, "FirstLaunch"));
             _explorer = Programs.StartNamed("explorer");
             _service.StartAsHost();
         }
@@ -96,16 +96,24 @@ namespace Tests
             Assert.Equal(IPCError.Success, Send(IPCRequestType.StartMonitor, "").Error);
         }
 
-        [Fact]
-        public void StartUpWorkCreatesItsFlagFiles()
+        private static bool WaitFor(Func<bool> condition)
         {
             var deadline = DateTime.Now.AddSeconds(30);
-            while (!FlagChecker.Instance.IsOOBECompletedFlagFileExisted() && DateTime.Now < deadline)
+            while (!condition() && DateTime.Now < deadline)
             {
                 Thread.Sleep(200);
             }
-            Assert.True(FlagChecker.Instance.IsOOBECompletedFileExisted());
-            Assert.True(FlagChecker.Instance.IsOOBECompletedFlagFileExisted());
+            return condition();
+        }
+
+        [Fact]
+        public void StartUpWorkWaitsForTheFirstLaunchFileThenCreatesItsFlag()
+        {
+            Assert.True(WaitFor(FlagChecker.Instance.IsOOBECompletedFileExisted));
+            Thread.Sleep(1500);
+            Assert.False(FlagChecker.Instance.IsOOBECompletedFlagFileExisted());
+            File.WriteAllText(Path.Combine(ServiceFixture.DataFolder, "FirstLaunch"), "");
+            Assert.True(WaitFor(FlagChecker.Instance.IsOOBECompletedFlagFileExisted));
         }
 
         private static DiskSmartInfo Hdd(long reallocated, long powerOnHours, long calibrationRetries, long writes)

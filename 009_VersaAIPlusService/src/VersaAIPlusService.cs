@@ -267,8 +267,8 @@ namespace VersaAIPlusService
         }
 
         /// <summary>
-        /// Returns false only when the first-launch monitor reports no file. Cancellation surfaces
-        /// as an exception from Task.Delay.
+        /// Returns true once the start-up flag files are written; cancellation surfaces as an
+        /// exception from Task.Delay.
         /// </summary>
         private async Task<bool> CoreWorkLoad(CancellationToken cancellationToken)
         {

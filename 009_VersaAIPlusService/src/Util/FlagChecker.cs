@@ -44,18 +44,21 @@ namespace VersaAIPlusService.Util
         }
 
         /// <summary>
-        /// Whether the store app has left its first-launch file, and when.
+        /// Waits until the store app has left its first-launch file, then reports it and when.
+        /// Cancellation surfaces as an exception from Task.Delay.
         /// </summary>
-        public Task<bool> MonitorFirstLaunchFileTime(CancellationToken cancellationToken)
+        public async Task<bool> MonitorFirstLaunchFileTime(CancellationToken cancellationToken)
         {
-            cancellationToken.ThrowIfCancellationRequested();
             if (!File.Exists(FirstLaunchFilePath))
             {
                 Logger.Log(Logger.LogSeverity.Debug, "first launch file not existed");
-                return Task.FromResult(false);
+            }
+            while (!File.Exists(FirstLaunchFilePath))
+            {
+                await Task.Delay(1000, cancellationToken);
             }
             Logger.Log(Logger.LogSeverity.Debug, $"first launch file time:{File.GetLastWriteTime(FirstLaunchFilePath)}");
-            return Task.FromResult(true);
+            return true;
         }
 
         public void VerifyStartupLogFlags()

@@ -236,14 +236,13 @@ namespace BelroVan.IPC.NamedPipe
                 return;
             }
 
+            _disposed = true;
             if (disposing && _pipeStream != null)
             {
                 _pipeStream.Close();
                 _pipeStream.Dispose();
                 _pipeStream = null;
             }
-
-            _disposed = true;
         }
         #endregion
     }
