@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using SoldaZa.System;
 using SoldaZa.User;
@@ -38,6 +39,21 @@ namespace Tests
             MachineDescription.Use("{}");
             Assert.False(Keyboard.HasKeyboardDevice());
             Assert.False(OpticalDrive.HasCDRomDrive());
+        }
+
+        [Fact]
+        public void WlanQualitiesComeFromEachInterfaceAndNoWlanServiceLeavesThemOut()
+        {
+            MachineDescription.Use(@"{ 'wlan': [ { 'description': 'Wi-Fi A', 'state': 'Connected', 'signalQuality': 80, 'rxRate': 866700 },
+                { 'description': 'Wi-Fi B', 'state': 'Connected', 'signalQuality': 30, 'rxRate': 6000 } ] }");
+            Assert.Equal(new uint[] { 80, 30 }, Network.GetWlanSignalQuality());
+            Assert.True(Network.IsPoorWlanSignal());
+
+            MachineDescription.Use("{}");
+            Assert.Empty(Network.GetWlanSignalQuality());
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(Network.IsPoorWlanSignal());
         }
 
         [Fact]

@@ -12,6 +12,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include "description.h"
 
 #define MAX_VALUES 32
 
@@ -33,57 +34,13 @@ static const char *description_path(void)
     return path;
 }
 
-static char *read_description(void)
-{
-    const char *path = description_path();
-    if (path == NULL)
-        return NULL;
-    FILE *file = fopen(path, "rb");
-    if (file == NULL)
-        return NULL;
-    fseek(file, 0, SEEK_END);
-    long size = ftell(file);
-    fseek(file, 0, SEEK_SET);
-    char *text = calloc(1, size + 1);
-    if (text != NULL && fread(text, 1, size, file) != (size_t)size) {
-        free(text);
-        text = NULL;
-    }
-    fclose(file);
-    return text;
-}
-
-static const char *skip_space(const char *p)
-{
-    while (*p == ' ' || *p == '\t' || *p == '\r' || *p == '\n')
-        p++;
-    return p;
-}
-
-/* Reads one number or true/false at p into *value; returns the position after it, or NULL. */
-static const char *read_value(const char *p, double *value)
-{
-    p = skip_space(p);
-    if (strncmp(p, "true", 4) == 0) {
-        *value = 1;
-        return p + 4;
-    }
-    if (strncmp(p, "false", 5) == 0) {
-        *value = 0;
-        return p + 5;
-    }
-    char *end;
-    *value = strtod(p, &end);
-    return end == p ? NULL : end;
-}
-
 /*
  * Looks up "native"."name". For index >= 0 the value is a list of lists and the index-th is
  * taken. Fills values and returns how many there are, or -1 when the function is not listed.
  */
 static int lookup(const char *name, int index, double *values)
 {
-    char *text = read_description();
+    char *text = read_description(description_path());
     if (text == NULL)
         return -1;
     int count = -1;

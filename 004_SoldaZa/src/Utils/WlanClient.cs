@@ -113,7 +113,10 @@ namespace SoldaZa.Utils
 
         ~WlanClient()
         {
-            Wlan.WlanCloseHandle(_clientHandle, IntPtr.Zero);
+            if (_clientHandle != IntPtr.Zero)
+            {
+                Wlan.WlanCloseHandle(_clientHandle, IntPtr.Zero);
+            }
         }
 
         public WlanInterface[] Interfaces
