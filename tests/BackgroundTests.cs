@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -59,6 +61,60 @@ namespace Tests
                 process.Kill();
             }
             Assert.Equal("False", (await IpcTests.Request(IPCRequestType.IsProcessExistsByName, "VersaAIPlusNoSuchProcess")).Payload);
+        }
+
+        [Fact]
+        public async Task LibraryInstallRunsOnlyASignedInstallerFromTheDependencyFolderSilently()
+        {
+            var origin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Dependency", "VersaAIPlusLibrary_x64.exe");
+            var copy = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Dependency", "VersaAIPlusLibrary_x64.exe");
+            var installer = Programs.Build("installer", "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));");
+            try
+            {
+                File.Copy(Signing.Copy(installer, "VersaAIPlusLibrary_x64.exe", true), origin, true);
+                File.Delete(copy + ".args");
+                // No library is installed afterwards, so a reboot is asked for.
+                Assert.Equal(IPCError.RebootRequired, (await IpcTests.Request(IPCRequestType.LibraryInstall, "")).Error);
+                Assert.Equal("/SP- /VERYSILENT /NORESTART /SUPPRESSMSGBOXES /SILENTUPDATE /NOCLOSEAPPLICATIONS /LOG", File.ReadAllText(copy + ".args"));
+
+                File.Copy(installer, origin, true);
+                File.Delete(copy + ".args");
+                await IpcTests.Request(IPCRequestType.LibraryInstall, "");
+                Assert.False(File.Exists(copy + ".args"));
+            }
+            finally
+            {
+                File.Delete(origin);
+            }
+        }
+
+        [Fact]
+        public async Task CompanionAppsAreInstalledWhenTheirPackageIs()
+        {
+            MachineDescription.Use("{ 'packages': [ { 'name': 'B3CD3740.DranovioSupport', 'familyName': '" + Settings.DranovioSupportPackageFamilyName + "' } ] }");
+            var response = await IpcTests.Request(IPCRequestType.GetDranovioSupportInstallState, "");
+            Assert.True(response.Payload.FromJson<GetDRANOVIOSupportInstallStateResponse>().IsInstalled);
+            response = await IpcTests.Request(IPCRequestType.GetPCSettingTool2InstallState, "");
+            Assert.False(response.Payload.FromJson<GetPCSettingToolInstallStateResponse>().IsInstalled);
+        }
+
+        [Fact]
+        public async Task CloseChildProcessEndsTheNamedChild()
+        {
+            using (var child = Programs.StartNamed("VersaAIPlusChild"))
+            {
+                var parent = Process.GetCurrentProcess().Id;
+                MachineDescription.Use("{ 'wmi': { 'root\\\\cimv2': { 'Win32_Process': [ { 'ProcessId': " + child.Id + ", 'Name': 'VersaAIPlusChild.exe', 'ParentProcessId': " + parent + " } ] } } }");
+                var request = new CloseChildProcessRequest { ParentProcessId = parent, ChildProcessName = "VersaAIPlusChild" };
+                Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.CloseChildProcess, JsonConverter.ToJson(request))).Error);
+                Assert.True(child.WaitForExit(5000));
+            }
+        }
+
+        [Fact]
+        public async Task HelpPageShippedBesideTheProgramIsOpened()
+        {
+            Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.OpenLocalHtmlFile, "")).Error);
         }
 
         private static async Task<object[]> DeviceInfo(params string[] names)

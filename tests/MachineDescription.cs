@@ -9,10 +9,11 @@ namespace Tests
 {
     /// <summary>
     /// The tests share one process's machine description (STUBS_MACHINE), IPC broker and
-    /// service, so they run one at a time; the service runs for the whole collection.
+    /// service, so they run one at a time; the service runs for the whole collection, and the
+    /// test root is removed at its end.
     /// </summary>
     [CollectionDefinition("Machine")]
-    public class MachineCollection : ICollectionFixture<ServiceFixture>
+    public class MachineCollection : ICollectionFixture<ServiceFixture>, ICollectionFixture<SigningFixture>
     {
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -14,15 +15,16 @@ namespace Tests
         private static readonly object _lock = new object();
         private static string _folder;
 
-        private static void Run(string tool, string arguments)
+        private static string Run(string tool, string arguments)
         {
             var info = new ProcessStartInfo(tool, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = _folder };
             using (var process = Process.Start(info))
             {
                 process.StandardInput.Close();
-                process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 Assert.Equal(0, process.ExitCode);
+                return output;
             }
         }
 
@@ -45,6 +47,26 @@ namespace Tests
         }
 
         /// <summary>
+        /// Takes the test root out of the Trust store and deletes its keys, so that nobody can sign
+        /// code that this machine trusts once the tests end.
+        /// </summary>
+        public static void Remove()
+        {
+            lock (_lock)
+            {
+                if (_folder == null)
+                {
+                    return;
+                }
+                var subject = "CN=AICM Test Root " + Path.GetFileName(_folder);
+                var hash = Regex.Match(Run("certmgr", "-list -c Trust"), "Subject Name:\\s*" + Regex.Escape(subject) + "\\s.*?Unique Hash:\\s*(\\w+)", RegexOptions.Singleline).Groups[1].Value;
+                Run("certmgr", "-del -c Trust " + hash);
+                Directory.Delete(_folder, true);
+                _folder = null;
+            }
+        }
+
+        /// <summary>
         /// Copies the file to a new path; signed when asked.
         /// </summary>
         public static string Copy(string sourcePath, string fileName, bool signed)
@@ -59,6 +81,17 @@ namespace Tests
                 Run("signcode", "-spc leaf.spc -v leaf.pvk \"" + path + "\"");
             }
             return path;
+        }
+    }
+
+    /// <summary>
+    /// Removes the test root when the tests end.
+    /// </summary>
+    public class SigningFixture : IDisposable
+    {
+        public void Dispose()
+        {
+            Signing.Remove();
         }
     }
 }

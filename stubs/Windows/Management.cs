@@ -74,7 +74,42 @@ namespace System.Management
         public object Value { get; }
     }
 
-    public class PropertyDataCollection : IEnumerable<PropertyData>
+    /// <summary>
+    /// The typed enumerator that foreach takes from the WMI collections, which, as the framework's,
+    /// are not generic enumerables.
+    /// </summary>
+    public class WmiEnumerator<T> : IEnumerator
+    {
+        private readonly IList<T> _items;
+        private int _index = -1;
+
+        internal WmiEnumerator(IList<T> items)
+        {
+            _items = items;
+        }
+
+        public T Current
+        {
+            get { return _items[_index]; }
+        }
+
+        object IEnumerator.Current
+        {
+            get { return Current; }
+        }
+
+        public bool MoveNext()
+        {
+            return ++_index < _items.Count;
+        }
+
+        public void Reset()
+        {
+            _index = -1;
+        }
+    }
+
+    public class PropertyDataCollection : IEnumerable
     {
         private readonly ManagementBaseObject _owner;
 
@@ -88,9 +123,9 @@ namespace System.Management
             get { return new PropertyData(propertyName, _owner[propertyName]); }
         }
 
-        public IEnumerator<PropertyData> GetEnumerator()
+        public WmiEnumerator<PropertyData> GetEnumerator()
         {
-            return _owner.Instance.Properties().Where(p => p.Name != "__related").Select(p => new PropertyData(p.Name, ManagementBaseObject.ToValue(p.Value))).GetEnumerator();
+            return new WmiEnumerator<PropertyData>(_owner.Instance.Properties().Where(p => p.Name != "__related").Select(p => new PropertyData(p.Name, ManagementBaseObject.ToValue(p.Value))).ToList());
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -179,7 +214,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -193,9 +228,9 @@ namespace System.Management
             get { return _objects.Count; }
         }
 
-        public IEnumerator<ManagementBaseObject> GetEnumerator()
+        public WmiEnumerator<ManagementBaseObject> GetEnumerator()
         {
-            return _objects.Cast<ManagementBaseObject>().GetEnumerator();
+            return new WmiEnumerator<ManagementBaseObject>(_objects.Cast<ManagementBaseObject>().ToList());
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -123,7 +123,7 @@ namespace VersaAIPlusService.Device
         {
             using (var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentBrightness FROM WmiMonitorBrightness"))
             {
-                var monitor = searcher.Get().FirstOrDefault();
+                var monitor = searcher.Get().Cast<ManagementBaseObject>().FirstOrDefault();
                 return monitor == null ? (int?)null : System.Convert.ToInt32(monitor["CurrentBrightness"]);
             }
         }

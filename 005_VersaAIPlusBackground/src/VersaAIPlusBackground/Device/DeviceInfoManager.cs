@@ -34,7 +34,7 @@ namespace VersaAIPlusBackground.Device
         {
             using (var searcher = new ManagementObjectSearcher("SELECT SystemSKUNumber FROM Win32_ComputerSystem"))
             {
-                return searcher.Get().Select(system => system["SystemSKUNumber"] as string).FirstOrDefault();
+                return searcher.Get().Cast<ManagementBaseObject>().Select(system => system["SystemSKUNumber"] as string).FirstOrDefault();
             }
         }
 

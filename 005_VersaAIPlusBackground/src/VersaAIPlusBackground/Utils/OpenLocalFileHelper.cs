@@ -16,7 +16,19 @@ namespace VersaAIPlusBackground.Utils
         /// </summary>
         public static void OpenLocalHtmlFile()
         {
-            Process.Start(new ProcessStartInfo(LocalHtmlFilePath) { UseShellExecute = true }).Dispose();
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            {
+                Process.Start(new ProcessStartInfo(LocalHtmlFilePath) { UseShellExecute = true })?.Dispose();
+                return;
+            }
+
+            // Mono's shell execute of a document finds xdg-open but does not run it, so the opener
+            // is run directly, after the check the shell makes.
+            if (!File.Exists(LocalHtmlFilePath))
+            {
+                throw new FileNotFoundException("The help page is missing.", LocalHtmlFilePath);
+            }
+            Process.Start(new ProcessStartInfo("xdg-open", "\"" + LocalHtmlFilePath + "\"") { UseShellExecute = false }).Dispose();
         }
     }
 }
