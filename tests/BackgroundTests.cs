@@ -68,7 +68,7 @@ namespace Tests
         {
             var origin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Dependency", "VersaAIPlusLibrary_x64.exe");
             var copy = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Dependency", "VersaAIPlusLibrary_x64.exe");
-            var installer = Programs.Build("installer", "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));");
+            var installer = Programs.BuildInstaller();
             try
             {
                 File.Copy(Signing.Copy(installer, "VersaAIPlusLibrary_x64.exe", true), origin, true);

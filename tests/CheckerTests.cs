@@ -97,7 +97,7 @@ namespace Tests
         [Fact]
         public async Task LibraryCheckerRunsOnlyASignedInstallerSilently()
         {
-            var installer = Programs.Build("installer", "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));");
+            var installer = Programs.BuildInstaller();
             var signed = Signing.Copy(installer, "VersaAIPlusLibrary_x64.exe", true);
             Assert.True(await SendInstallEvent(signed));
             Assert.Equal("/SP- /VERYSILENT /NORESTART /SUPPRESSMSGBOXES /SILENTUPDATE /NOCLOSEAPPLICATIONS /LOG", File.ReadAllText(signed + ".args"));

@@ -20,10 +20,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// Compiles a small program NAME.exe whose Main(string[] args) runs the given statements.
+        /// Compiles an installer.exe that records its arguments in a file beside itself, named
+        /// after it with ".args" added.
         /// </summary>
-        public static string Build(string name, string statements)
+        public static string BuildInstaller()
         {
+            const string name = "installer";
+            const string statements = "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));";
             var folder = Path.Combine(Path.GetTempPath(), "aicm-program-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var source = Path.Combine(folder, name + ".cs");

@@ -80,17 +80,16 @@ namespace System.Management
     /// </summary>
     public class WmiEnumerator<T> : IEnumerator
     {
-        private readonly IList<T> _items;
-        private int _index = -1;
+        private readonly IEnumerator<T> _items;
 
-        internal WmiEnumerator(IList<T> items)
+        internal WmiEnumerator(IEnumerable<T> items)
         {
-            _items = items;
+            _items = items.GetEnumerator();
         }
 
         public T Current
         {
-            get { return _items[_index]; }
+            get { return _items.Current; }
         }
 
         object IEnumerator.Current
@@ -100,12 +99,12 @@ namespace System.Management
 
         public bool MoveNext()
         {
-            return ++_index < _items.Count;
+            return _items.MoveNext();
         }
 
         public void Reset()
         {
-            _index = -1;
+            _items.Reset();
         }
     }
 
@@ -125,7 +124,7 @@ namespace System.Management
 
         public WmiEnumerator<PropertyData> GetEnumerator()
         {
-            return new WmiEnumerator<PropertyData>(_owner.Instance.Properties().Where(p => p.Name != "__related").Select(p => new PropertyData(p.Name, ManagementBaseObject.ToValue(p.Value))).ToList());
+            return new WmiEnumerator<PropertyData>(_owner.Instance.Properties().Where(p => p.Name != "__related").Select(p => new PropertyData(p.Name, ManagementBaseObject.ToValue(p.Value))));
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -230,7 +229,7 @@ namespace System.Management
 
         public WmiEnumerator<ManagementBaseObject> GetEnumerator()
         {
-            return new WmiEnumerator<ManagementBaseObject>(_objects.Cast<ManagementBaseObject>().ToList());
+            return new WmiEnumerator<ManagementBaseObject>(_objects);
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -52,10 +52,11 @@ namespace VersaAIPlusService.Util
             if (!File.Exists(FirstLaunchFilePath))
             {
                 Logger.Log(Logger.LogSeverity.Debug, "first launch file not existed");
-            }
-            while (!File.Exists(FirstLaunchFilePath))
-            {
-                await Task.Delay(1000, cancellationToken);
+                do
+                {
+                    await Task.Delay(1000, cancellationToken);
+                }
+                while (!File.Exists(FirstLaunchFilePath));
             }
             Logger.Log(Logger.LogSeverity.Debug, $"first launch file time:{File.GetLastWriteTime(FirstLaunchFilePath)}");
             return true;
