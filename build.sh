@@ -8,10 +8,11 @@ if ! command -v mono-service >/dev/null || ! command -v signcode >/dev/null || !
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-devel xdg-utils >/dev/null
 fi
 dotnet build VersaAIPlus.slnx -nologo -v q
-# The native device layer's and the WLAN API's stand-ins, where Mono finds DllImport("NativeWrapper.dll")
-# and DllImport("wlanapi.dll").
+# The native device layer's, the WLAN API's and user32's stand-ins, where Mono finds
+# DllImport("NativeWrapper.dll"), DllImport("wlanapi.dll") and DllImport("user32.dll").
 gcc -shared -fPIC -O2 -Wall -o bin/libNativeWrapper.so stubs/native/NativeWrapper.c stubs/native/description.c
 gcc -shared -fPIC -O2 -Wall -o bin/libwlanapi.so stubs/native/wlanapi.c stubs/native/description.c
+gcc -shared -fPIC -O2 -Wall -o bin/libuser32.so stubs/native/user32.c stubs/native/description.c
 packages=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')
 export MONO_IOMAP=all
 out=$(mktemp)

@@ -152,6 +152,17 @@ namespace Tests
         }
 
         [Fact]
+        public async Task EscIsSimulatedAndLockKeysFollowTheDescription()
+        {
+            Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.SimulatorEsc, "")).Error);
+            var names = new[] { "NumLockState", "CapsLockState", "IsScrollLockOn" };
+            MachineDescription.Use("{ 'lockKeys': [ 'NumLock' ] }");
+            Assert.Equal(new object[] { "ON", "OFF", false }, await DeviceInfo(names));
+            MachineDescription.Use("{ 'lockKeys': [ 'CapsLock', 'ScrollLock' ] }");
+            Assert.Equal(new object[] { "OFF", "ON", true }, await DeviceInfo(names));
+        }
+
+        [Fact]
         public async Task PreinstalledAppsComeFromTheExportedFile()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Settings.PreinstalledAppsPath));

@@ -45,3 +45,29 @@ const char *read_value(const char *p, double *value)
     *value = strtod(p, &end);
     return end == p ? NULL : end;
 }
+
+const char *read_string(const char *p, uint16_t *out)
+{
+    int n = 0;
+    if (p == NULL || *p != '"') {
+        out[0] = 0;
+        return NULL;
+    }
+    for (p++; *p != '\0' && *p != '"'; ) {
+        unsigned char c = (unsigned char)*p++;
+        uint16_t unit = c;
+        if (c == '\\' && *p != '\0')
+            unit = c = (unsigned char)*p++;
+        if (c >= 0xE0 && p[0] != '\0' && p[1] != '\0') {
+            unit = ((c & 0x0F) << 12) | ((p[0] & 0x3F) << 6) | (p[1] & 0x3F);
+            p += 2;
+        } else if (c >= 0xC0 && p[0] != '\0') {
+            unit = ((c & 0x1F) << 6) | (p[0] & 0x3F);
+            p++;
+        }
+        if (n < 255)
+            out[n++] = unit;
+    }
+    out[n] = 0;
+    return *p == '"' ? p + 1 : NULL;
+}

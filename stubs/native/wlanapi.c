@@ -72,29 +72,6 @@ static const char *field(const char *object, const char *key)
     return p != NULL ? skip_space(p + strlen(quoted)) : NULL;
 }
 
-/* The JSON string at p (UTF-8) as UTF-16 into out, 256 units with the terminator. */
-static void read_string(const char *p, uint16_t *out)
-{
-    int n = 0;
-    if (p != NULL && *p == '"') {
-        for (p++; *p != '\0' && *p != '"' && n < 255; n++) {
-            unsigned char c = (unsigned char)*p++;
-            if (c == '\\' && *p != '\0')
-                c = (unsigned char)*p++;
-            if (c >= 0xE0 && p[0] != '\0' && p[1] != '\0') {
-                out[n] = ((c & 0x0F) << 12) | ((p[0] & 0x3F) << 6) | (p[1] & 0x3F);
-                p += 2;
-            } else if (c >= 0xC0 && p[0] != '\0') {
-                out[n] = ((c & 0x1F) << 6) | (p[0] & 0x3F);
-                p++;
-            } else {
-                out[n] = c;
-            }
-        }
-    }
-    out[n] = 0;
-}
-
 static int32_t read_state(const char *p)
 {
     for (int i = 0; p != NULL && *p == '"' && i < 8; i++) {
