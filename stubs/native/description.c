@@ -30,6 +30,14 @@ const char *skip_space(const char *p)
     return p;
 }
 
+const char *field(const char *text, const char *key)
+{
+    char quoted[64];
+    snprintf(quoted, sizeof(quoted), "\"%s\":", key);
+    const char *p = strstr(text, quoted);
+    return p != NULL ? skip_space(p + strlen(quoted)) : NULL;
+}
+
 const char *read_value(const char *p, double *value)
 {
     p = skip_space(p);

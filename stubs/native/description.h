@@ -13,6 +13,9 @@ char *read_description(const char *path);
 
 const char *skip_space(const char *p);
 
+/* The value after the first "key": in text, or NULL. */
+const char *field(const char *text, const char *key);
+
 /* Reads one number or true/false at p into *value; returns the position after it, or NULL. */
 const char *read_value(const char *p, double *value);
 

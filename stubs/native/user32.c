@@ -7,7 +7,6 @@
  * no window system here: a simulated key goes to no window.
  */
 #include <stdint.h>
-#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include "description.h"
@@ -33,11 +32,9 @@ static int listed(const char *part, const uint16_t *name)
         free(text);
         return 0;
     }
-    char key[64];
-    snprintf(key, sizeof(key), "\"%s\":", part);
     int place = 0;
-    const char *p = strstr(text, key);
-    if (p != NULL && *(p = skip_space(p + strlen(key))) == '[') {
+    const char *p = field(text, part);
+    if (p != NULL && *p == '[') {
         uint16_t item[256];
         p = skip_space(p + 1);
         for (int i = 1; place == 0 && (p = read_string(p, item)) != NULL; i++) {

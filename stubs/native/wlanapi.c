@@ -9,7 +9,6 @@
  * no "wlan" part, opening fails as on a machine without the WLAN service.
  */
 #include <stdint.h>
-#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include "description.h"
@@ -63,15 +62,6 @@ typedef struct {
 static const char *state_names[] = { "NotReady", "Connected", "AdHocNetworkFormed", "Disconnecting",
                                      "Disconnected", "Associating", "Discovering", "Authenticating" };
 
-/* The value after "key": in object, or NULL. */
-static const char *field(const char *object, const char *key)
-{
-    char quoted[64];
-    snprintf(quoted, sizeof(quoted), "\"%s\":", key);
-    const char *p = strstr(object, quoted);
-    return p != NULL ? skip_space(p + strlen(quoted)) : NULL;
-}
-
 static int32_t read_state(const char *p)
 {
     for (int i = 0; p != NULL && *p == '"' && i < 8; i++) {
@@ -95,8 +85,8 @@ static int read_interfaces(described_interface *interfaces)
     if (text == NULL)
         return -1;
     int count = -1;
-    const char *p = strstr(text, "\"wlan\":");
-    if (p != NULL && *(p = skip_space(p + 7)) == '[') {
+    const char *p = field(text, "wlan");
+    if (p != NULL && *p == '[') {
         count = 0;
         for (p = skip_space(p + 1); *p == '{' && count < MAX_INTERFACES; count++) {
             const char *end = strchr(p, '}');
