@@ -149,6 +149,9 @@ namespace Tests
             MachineDescription.Use("{ 'native': { 'GetMasterVolumeLevel': 0.4, 'IsConnectedToInternet': true } }");
             // Local readings come first, then the service's.
             Assert.Equal(new object[] { 40, true }, await DeviceInfo("VolumeLevel", "IsConnectToInternet"));
+            // Chassis type 7 is a tower.
+            MachineDescription.Use("{ 'wmi': { 'root\\\\cimv2': { 'Win32_SystemEnclosure': [ { 'ChassisTypes': [ 7 ] } ] } } }");
+            Assert.Equal(new object[] { "Desktop" }, await DeviceInfo("DeviceType"));
         }
 
         [Fact]
@@ -169,6 +172,26 @@ namespace Tests
             File.WriteAllText(Settings.PreinstalledAppsPath, JsonConverter.ToJson(new InstalledApps { PreinstalledApps = { "App One", "App Two" } }));
             var response = await IpcTests.Request(IPCRequestType.GetPreinstalledApps, "");
             Assert.Equal(new[] { "App One", "App Two" }, response.Payload.FromJson<GetPreinstalledAppsResponse>().PreinstalledApps);
+
+            // Without the file, the signed reader writes it, here after much output.
+            var reader = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "Dependency", "AppNaviDBReader.exe");
+            var program = Programs.BuildProgram("System.Console.Out.Write(new string('x', 1 << 20)); System.IO.File.WriteAllText(@\"" + Settings.PreinstalledAppsPath + "\", \"{ 'preinstalledApp': [ 'App Three' ] }\");");
+            File.Move(reader, reader + ".built");
+            try
+            {
+                File.Copy(Signing.Copy(program, "AppNaviDBReader.exe", true), reader);
+                File.Delete(Settings.PreinstalledAppsPath);
+                var request = IpcTests.Request(IPCRequestType.GetPreinstalledApps, "");
+                // A reader blocked on its output would hold the request forever.
+                Assert.Same(request, await Task.WhenAny(request, Task.Delay(30000)));
+                response = await request;
+                Assert.Equal(new[] { "App Three" }, response.Payload.FromJson<GetPreinstalledAppsResponse>().PreinstalledApps);
+            }
+            finally
+            {
+                File.Delete(reader);
+                File.Move(reader + ".built", reader);
+            }
         }
     }
 }

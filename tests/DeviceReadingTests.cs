@@ -31,6 +31,27 @@ namespace Tests
         }
 
         [Fact]
+        public void RemovableDiskPartitionIsNotTheSystemVolume()
+        {
+            MachineDescription.Use(@"{ 'wmi': { 'root\\cimv2': { 'Win32_DiskDrive': [ { 'DeviceID': 'USB1', 'PNPDeviceID': null, 'Manufacturer': null, 'Model': 'Stick', 'Size': null,
+                'Capabilities': [ 3, 4, 7 ], '__related': { 'Win32_DiskPartition': [ { '__related': { 'Win32_LogicalDisk': [
+                    { 'DeviceID': 'E:', 'DriveType': 3, 'FileSystem': 'NTFS', 'VolumeName': null, 'VolumeSerialNumber': null, 'Size': null, 'FreeSpace': null } ] } } ] } } ] } } }");
+            var volume = SoldaZa.System.Storage.GetAllRemovableDisks().Single().Volumes.Single();
+            Assert.Equal("E:", volume.DriveLetter);
+            Assert.False(volume.IsSystemVolume);
+        }
+
+        [Fact]
+        public void HdmiMonitorWithoutAFriendlyNameIsListed()
+        {
+            MachineDescription.Use(@"{ 'wmi': { 'root\\wmi': { 'WmiMonitorConnectionParams': [ { 'InstanceName': 'M1', 'VideoOutputTechnology': { 'UInt32': 5 } } ],
+                'WmiMonitorID': [ { 'InstanceName': 'M1', 'UserFriendlyName': null, 'ManufacturerName': [ 78, 69, 67, 0 ], 'ProductCodeID': [ 49 ], 'SerialNumberID': [ 50 ] } ] } } }");
+            var monitor = HdmiDevice.GetHDMIDevices().Single();
+            Assert.Equal("", monitor.UserFriendlyName);
+            Assert.Equal("NEC", monitor.ManufacturerName);
+        }
+
+        [Fact]
         public void KeyboardAndCDRomFollowTheirWmiInstances()
         {
             MachineDescription.Use(@"{ 'wmi': { 'root\\cimv2': { 'Win32_Keyboard': [ { 'Name': 'Keyboard' } ], 'Win32_CDROMDrive': [ { 'Drive': 'D:' } ] } } }");
@@ -48,6 +69,20 @@ namespace Tests
                 { 'description': 'Wi-Fi B', 'state': 'Connected', 'signalQuality': 30, 'rxRate': 6000 } ] }");
             Assert.Equal(new uint[] { 80, 30 }, Network.GetWlanSignalQuality());
             Assert.True(Network.IsPoorWlanSignal());
+            // The receive rate threshold comes from the registry: 866700 is under 900000.
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\NEC\DranovioSupport\ThresholdValue"))
+            {
+                key.SetValue("RxRateThreshold", 900000);
+            }
+            MachineDescription.Use(@"{ 'wlan': [ { 'description': 'Wi-Fi A', 'state': 'Connected', 'signalQuality': 80, 'rxRate': 866700 } ] }");
+            try
+            {
+                Assert.Equal((true, false), Network.IsWlanTooSlowAndSignalTooWeak());
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NEC\DranovioSupport", false);
+            }
 
             MachineDescription.Use("{}");
             Assert.Empty(Network.GetWlanSignalQuality());

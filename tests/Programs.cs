@@ -25,8 +25,15 @@ namespace Tests
         /// </summary>
         public static string BuildInstaller()
         {
-            const string name = "installer";
-            const string statements = "System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));";
+            return BuildProgram("System.IO.File.WriteAllText(System.Reflection.Assembly.GetExecutingAssembly().Location + \".args\", string.Join(\" \", args));");
+        }
+
+        /// <summary>
+        /// Compiles a program.exe whose Main runs the given statements.
+        /// </summary>
+        public static string BuildProgram(string statements)
+        {
+            const string name = "program";
             var folder = Path.Combine(Path.GetTempPath(), "aicm-program-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var source = Path.Combine(folder, name + ".cs");

@@ -19,6 +19,7 @@ namespace Tests
                 key.SetValue("StartDate", start.ToString("yyyy-MM-dd"));
                 key.SetValue("StartTime", "00:00:00");
                 key.SetValue("EndDate", end.ToString("yyyy-MM-dd"));
+                key.SetValue("EndTime", "23:59:59");
                 key.SetValue("NonChargeStartTime", nonChargeStart);
                 key.SetValue("NonChargeEndTime", nonChargeEnd);
             }
@@ -45,9 +46,35 @@ namespace Tests
             MachineDescription.Use(@"{ 'pendingUpdates': [
                 { 'title': 'Security update (KB5001)', 'isDownloaded': true },
                 { 'title': 'Optional driver', 'browseOnly': true },
-                { 'title': 'Hidden update', 'isHidden': true } ] }");
+                { 'title': 'Hidden update', 'isHidden': true } ],
+                'installedUpdates': [ { 'title': 'Update (KB4000)', 'date': '2026-01-01T00:00:00Z' },
+                { 'title': 'Update (KB4001)', 'date': '2026-01-02T00:00:00Z', 'resultCode': 'orcFailed' },
+                { 'title': 'Update (KB4002)', 'date': '2026-01-03T00:00:00Z', 'operation': 'uoUninstallation' } ] }");
             Assert.Equal(1, WindowsUpdate.GetUpdateModuleCount());
             Assert.True(WindowsUpdate.IsWindowsUpdating());
+            // Only the installation that succeeded is an installed hotfix.
+            Assert.Equal(new[] { "KB4000" }, WindowsUpdate.GetInstalledUpdates().Select(hotfix => hotfix.HotFixId));
+        }
+
+        [Fact]
+        public void BatteryLevelIsTheRemainingShareOfTheFullCharge()
+        {
+            MachineDescription.Use("{ 'battery': { 'status': 'Discharging', 'remainingCapacityInMilliwattHours': 30000, 'fullChargeCapacityInMilliwattHours': 40000 } }");
+            Assert.Equal(75, PowerBattery.GetBatteryLevel());
+        }
+
+        [Fact]
+        public void TouchpadIsSwitchedOnlyFromAKnownState()
+        {
+            const string status = @"SOFTWARE\Microsoft\Windows\CurrentVersion\PrecisionTouchPad\Status";
+            using (var key = Registry.CurrentUser.CreateSubKey(status))
+            {
+                key.SetValue("Enabled", 0);
+            }
+            Assert.True(TouchPad.EnableTouchpadState());
+            Registry.CurrentUser.DeleteSubKeyTree(status, false);
+            // Unknown: the toggle keys could switch an enabled touchpad off.
+            Assert.False(TouchPad.EnableTouchpadState());
         }
 
         [Fact]

@@ -113,12 +113,9 @@ namespace AppNaviDBReader
 
             DataSet ds = new DataSet();
 
-            // Rows are read only while _appList is null. After the first call it is non-null, so
-            // later calls return an empty list.
+            // Rows are read only while _appList is null; later calls return the names kept there.
             if (_appList == null)
             {
-                // _appList stays empty because rows are added only to APPList. GetContentsList
-                // therefore finds nothing.
                 _appList = new List<DBAppInfo>();
 
                 _oleAdapter.SelectCommand.CommandText = string.Format("SELECT * FROM AP");
@@ -138,12 +135,13 @@ namespace AppNaviDBReader
                             // still added.
                             string appName = ds.Tables[0].Rows[i]["APNAME"].ToString();
 
-                            APPList.Add(appName);
+                            _appList.Add(new DBAppInfo { AppName = appName });
 
                         }
                     }
                 }
             }
+            _appList.ForEach(app => APPList.Add(app.AppName));
             return APPList;
         }
 

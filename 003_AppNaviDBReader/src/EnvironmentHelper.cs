@@ -14,17 +14,14 @@ namespace AppNaviDBReader
 
             try
             {
-                // Only the first %NAME% token is handled. For example, "%A%\%B%" still contains
-                // %B% afterwards.
+                // Every %NAME% token is handled, so "%A%\%B%" has both expanded.
                 Regex rg = new Regex(@"%\w+%");
-                Match m = rg.Match(path);
-                if (m.Success)
+                foreach (Match m in rg.Matches(path))
                 {
                     string strEnv = m.ToString();
                     string strEnvKey = strEnv.Substring(1, strEnv.Length - 2);
-                    // An undefined variable returns null, and Replace with null removes the token,
-                    // so "%X%\a" becomes "\a".
-                    path = path.Replace(strEnv, Environment.GetEnvironmentVariable(strEnvKey));
+                    // An undefined variable keeps its token, so "%X%\a" stays as it is.
+                    path = path.Replace(strEnv, Environment.GetEnvironmentVariable(strEnvKey) ?? strEnv);
                 }
             }
             catch (Exception)

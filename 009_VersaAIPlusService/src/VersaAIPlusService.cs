@@ -339,11 +339,11 @@ namespace VersaAIPlusService
                 _cts?.Cancel();
                 _cts = new CancellationTokenSource();
 
+                // The token is taken now, so the workload keeps its own run's token.
+                CancellationToken token = _cts.Token;
                 _currentCoreTask = Task.Run(async () =>
                 {
-                    // Reads _cts when the workload starts; if CancelCurrenCoreTask has already
-                    // nulled it, this throws and the task faults.
-                    return await CoreWorkLoad(_cts.Token);
+                    return await CoreWorkLoad(token);
                 });
 
                 _ = _currentCoreTask.ContinueWith(task =>
@@ -360,10 +360,11 @@ namespace VersaAIPlusService
                             Logger.Log(Logger.LogSeverity.Debug, "core task cancel");
                         }
 
-                        // Reading Result on a faulted or canceled task throws inside the
-                        // continuation. That leaves the exception unobserved in the continuation
-                        // task.
-                        Logger.Log(Logger.LogSeverity.Debug, $"core task result:{task.Result}");
+                        else
+                        {
+                            // Result is read only from a task that ran to completion.
+                            Logger.Log(Logger.LogSeverity.Debug, $"core task result:{task.Result}");
+                        }
                     }
                 }, TaskScheduler.Default);
             }

@@ -123,6 +123,9 @@ namespace Windows.Devices.Enumeration
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Removed;
         public event TypedEventHandler<DeviceWatcher, object> EnumerationCompleted;
+        // Never raised: the watcher reports nothing after its enumeration, and does not stop.
+        public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Updated;
+        public event TypedEventHandler<DeviceWatcher, object> Stopped;
 
         /// <summary>
         /// Enumerates the matching devices on a worker thread, then reports the enumeration done.
@@ -351,11 +354,13 @@ namespace Windows.Devices.Power
     {
         public BatteryStatus Status { get; internal set; }
         public int? RemainingCapacityInMilliwattHours { get; internal set; }
+        public int? FullChargeCapacityInMilliwattHours { get; internal set; }
     }
 
     /// <summary>
-    /// The machine's batteries as one: the "battery" entry, with "status" and
-    /// "remainingCapacityInMilliwattHours"; no entry means no battery.
+    /// The machine's batteries as one: the "battery" entry, with "status",
+    /// "remainingCapacityInMilliwattHours" and "fullChargeCapacityInMilliwattHours"; no entry means
+    /// no battery.
     /// </summary>
     public class Battery
     {
@@ -372,6 +377,7 @@ namespace Windows.Devices.Power
             {
                 Status = (BatteryStatus)Enum.Parse(typeof(BatteryStatus), (string)battery["status"]),
                 RemainingCapacityInMilliwattHours = (int?)battery["remainingCapacityInMilliwattHours"],
+                FullChargeCapacityInMilliwattHours = (int?)battery["fullChargeCapacityInMilliwattHours"],
             };
         }
     }

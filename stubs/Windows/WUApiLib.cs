@@ -1,6 +1,7 @@
 // Stand-in for WUApiLib, the Windows Update agent. Pending updates are the machine description's
 // "pendingUpdates" (title, isDownloaded, browseOnly, isHidden) and the history its
-// "installedUpdates" (title, date) (Stubs.Machine).
+// "installedUpdates" (title, date, and the names of operation and resultCode, by default
+// uoInstallation and orcSucceeded) (Stubs.Machine).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,12 @@ namespace WUApiLib
         orcAborted,
     }
 
+    public enum UpdateOperation
+    {
+        uoInstallation = 1,
+        uoUninstallation,
+    }
+
     public interface IUpdate
     {
         string Title { get; }
@@ -44,6 +51,8 @@ namespace WUApiLib
     {
         string Title { get; }
         DateTime Date { get; }
+        UpdateOperation Operation { get; }
+        OperationResultCode ResultCode { get; }
     }
 
     public class UpdateCollection : List<IUpdate3>
@@ -103,6 +112,8 @@ namespace WUApiLib
             public bool IsHidden { get; set; }
             public bool BrowseOnly { get; set; }
             public DateTime Date { get; set; }
+            public UpdateOperation Operation { get; set; }
+            public OperationResultCode ResultCode { get; set; }
         }
 
         private class SearchResult : ISearchResult, ISearchCompletedCallbackArgs
@@ -171,7 +182,13 @@ namespace WUApiLib
         public List<IUpdateHistoryEntry> QueryHistory(int startIndex, int count)
         {
             return Machine.List("installedUpdates").Skip(startIndex).Take(count)
-                .Select(update => (IUpdateHistoryEntry)new Update { Title = (string)update["title"], Date = (DateTime)update["date"] }).ToList();
+                .Select(update => (IUpdateHistoryEntry)new Update
+                {
+                    Title = (string)update["title"],
+                    Date = (DateTime)update["date"],
+                    Operation = (UpdateOperation)Enum.Parse(typeof(UpdateOperation), (string)update["operation"] ?? "uoInstallation"),
+                    ResultCode = (OperationResultCode)Enum.Parse(typeof(OperationResultCode), (string)update["resultCode"] ?? "orcSucceeded"),
+                }).ToList();
         }
     }
 }

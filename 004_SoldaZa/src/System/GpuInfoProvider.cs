@@ -24,7 +24,8 @@ namespace SoldaZa.System
                     // Each property read below is individually guarded. A missing or unreadable
                     // property becomes an empty string or 0, so one bad field does not drop the
                     // whole adapter.
-                    foreach (ManagementObject videoController in searcher.Get())
+                    using ManagementObjectCollection videoControllers = searcher.Get();
+                    foreach (ManagementObject videoController in videoControllers)
                     {
                         Gpu.GPUInfo gpuInfo = new Gpu.GPUInfo();
                         

@@ -26,8 +26,9 @@ namespace SoldaZa.System
 
             // First pass collects the instance names of monitors whose connection is HDMI; the
             // second pass keeps only WmiMonitorID entries whose InstanceName is in that list.
-            ManagementClass wmiConnectionClass = new ManagementClass(@"\\localhost\ROOT\WMI:WmiMonitorConnectionParams");
-            foreach (ManagementObject queryObj in wmiConnectionClass.GetInstances())
+            using ManagementClass wmiConnectionClass = new ManagementClass(@"\\localhost\ROOT\WMI:WmiMonitorConnectionParams");
+            using ManagementObjectCollection connections = wmiConnectionClass.GetInstances();
+            foreach (ManagementObject queryObj in connections)
             {
                 // The value is compared as a boxed uint, so Equals only matches when WMI returns a
                 // uint 5; a null property here throws before the comparison.
@@ -37,9 +38,10 @@ namespace SoldaZa.System
                 }
             }
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"\\.\ROOT\WMI", "Select * from WmiMonitorID");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"\\.\ROOT\WMI", "Select * from WmiMonitorID");
+            using ManagementObjectCollection monitorIds = searcher.Get();
 
-            foreach (ManagementObject queryObj in searcher.Get())
+            foreach (ManagementObject queryObj in monitorIds)
             {
                 object instanceName = queryObj["InstanceName"];
                 // Entries without an InstanceName are skipped; matching uses object equality
@@ -48,8 +50,7 @@ namespace SoldaZa.System
                 {
                     HdmiDeviceInfo device = new HdmiDeviceInfo();
                     device.InstanceName = instanceName.ToString();
-                    // Each ID property is read as a ushort array; a null array would throw inside
-                    // the conversion, which has no null check.
+                    // Each ID property is read as a ushort array; a null array gives an empty string.
                     device.UserFriendlyName = ArrayToString((ushort[])queryObj["UserFriendlyName"]);
                     device.ManufacturerName = ArrayToString((ushort[])queryObj["ManufacturerName"]);
                     device.ProductCodeID = ArrayToString((ushort[])queryObj["ProductCodeID"]);
@@ -88,7 +89,7 @@ namespace SoldaZa.System
 
             // Stops at the first zero element, so trailing zero padding is dropped; an array
             // starting with 0 yields an empty string.
-            for (int i = 0; i < array.Length && array[i] != 0; i++)
+            for (int i = 0; array != null && i < array.Length && array[i] != 0; i++)
             {
                 // Each element is truncated to its low byte before decoding, so values above 255
                 // lose their high byte.

@@ -123,7 +123,7 @@ namespace SoldaZa.System
                     return true;
                 }
                 
-                var mos = WMIInfo();
+                using var mos = WMIInfo();
                 // Null only when the searcher could not be built.
                 if (mos == null)
                     return found;
@@ -136,7 +136,7 @@ namespace SoldaZa.System
                     var MOUSE_HID = "162";
                     // A device matches only when its DeviceInterface is "162" and its HardwareType
                     // contains "USB"; both must be present.
-                    if (DeviceInterface.ToString().Equals(MOUSE_HID) && HardwareType.ToString().Contains("USB"))
+                    if (DeviceInterface?.ToString() == MOUSE_HID && HardwareType?.ToString().Contains("USB") == true)
                     {
                         found = true;
                         // The first match is enough.

@@ -305,19 +305,16 @@ namespace SoldaZa.System
                 // flags stay false, and the tuple is (rxRateTooSlow, signalTooWeak) in that order.
                 foreach (uint rxRate in GetWlanRxRate())
                 {
-                    // Compares against the backing field rxRateThreshold rather than the
-                    // RxRateThreshold property, so this line does not itself trigger the registry
-                    // read.
-                    if (rxRate < rxRateThreshold)
+                    // The RxRateThreshold property reads the registry setting on first use.
+                    if (rxRate < RxRateThreshold)
                     {
                         rxRateTooSlow = true;
                     }
                 }
                 foreach (uint signalQuality in GetWlanSignalQuality())
                 {
-                    // Uses <= here, while IsPoorWlanSignal uses <. A quality exactly equal to the
-                    // threshold counts as too weak here but not as poor there.
-                    if (signalQuality <= WlanSignalQualityThreshold)
+                    // Below the threshold, as in IsPoorWlanSignal.
+                    if (signalQuality < WlanSignalQualityThreshold)
                     {
                         signalTooWeak = true;
                     }

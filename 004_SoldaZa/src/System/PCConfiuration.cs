@@ -18,8 +18,9 @@ namespace SoldaZa.System
         
         private static MachineType Machine_GetMachineType()
         {
-            var wmiMachineType = new ManagementClass(@"Win32_SystemEnclosure");
-            foreach (var instance in wmiMachineType.GetInstances())
+            using var wmiMachineType = new ManagementClass(@"Win32_SystemEnclosure");
+            using var enclosures = wmiMachineType.GetInstances();
+            foreach (var instance in enclosures)
             {
                 var chassisTypes = instance["ChassisTypes"] as ushort[];
                 // Only the first ChassisTypes entry is ever examined: every branch returns, so
@@ -30,7 +31,8 @@ namespace SoldaZa.System
                     {
                         return MachineType.Notebook;
                     }
-                    if (type == 0x03)
+                    // Desktop, low-profile desktop, pizza box, mini tower and tower.
+                    if (type >= 0x03 && type <= 0x07)
                     {
                         return MachineType.Desktop;
                     }
@@ -44,8 +46,11 @@ namespace SoldaZa.System
                     {
                         return MachineType.Desktop;
                     }
-                    // Any first chassis type not matched above, including Other and Unknown codes,
-                    // is reported as Notebook.
+                    if (type == 0x01 || type == 0x02)
+                    {
+                        return (MachineType)type;
+                    }
+                    // Any other first chassis type is reported as Notebook.
                     return MachineType.Notebook;
                 }
             }
@@ -63,8 +68,9 @@ namespace SoldaZa.System
         {
             // Stays "Unknown" only when no instance exposes a Model property.
             var model = "Unknown";
-            var mo = new ManagementClass(@"Win32_ComputerSystem");
-            foreach (var instance in mo.GetInstances())
+            using var mo = new ManagementClass(@"Win32_ComputerSystem");
+            using var systems = mo.GetInstances();
+            foreach (var instance in systems)
             {
                 foreach (var property in instance.Properties)
                 {
@@ -98,8 +104,8 @@ namespace SoldaZa.System
 
         private static string Machine_GetOsVersion()
         {
-            var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            string versionNumber = key.GetValue("CurrentMajorVersionNumber").ToString();
+            using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+            string versionNumber = key.GetValue("CurrentMajorVersionNumber")?.ToString();
             var build = key.GetValue("CurrentBuildNumber").ToString();
             // A non-numeric build leaves a at 0, so the major version from the registry is kept.
             Int32.TryParse(build, out int a);
@@ -111,7 +117,7 @@ namespace SoldaZa.System
             }
 
             string buildNumber = key.GetValue("CurrentBuild").ToString();
-            string revision = key.GetValue("UBR").ToString();
+            string revision = key.GetValue("UBR")?.ToString();
             key.Close();
             // For example, major 10, CurrentBuild 19045 and UBR 3803 give "Windows 10 19045.3803".
             return "Windows " + versionNumber + " " + buildNumber + "." + revision;

@@ -18,8 +18,8 @@ namespace SoldaZa.System
         private const double _cpuOverloadThreshold = 80d;
         private const double _memoryOverloadThreshold = 90d;
         /// <summary>
-        /// A busy-time figure derived from idle time tops out at 100, so the strict "greater than"
-        /// check against this value is not met by a normal reading.
+        /// A busy-time figure derived from idle time tops out at 100, so a disk busy for the whole
+        /// window reaches this value.
         /// </summary>
         private const double _diskOverloadThreshold = 100d;
 
@@ -89,10 +89,10 @@ namespace SoldaZa.System
                 // or infinity instead of a percentage.
                 _totalPhysicalMemory = computerInfo.TotalPhysicalMemory;
 
-                PerformanceCounter cpuCounter = new PerformanceCounter("Processor Information", "% Processor Utility", "_Total");
+                using PerformanceCounter cpuCounter = new PerformanceCounter("Processor Information", "% Processor Utility", "_Total");
                 // Reads idle time rather than busy time; GetDiskActivityTimeUsage converts it to
                 // busy time.
-                PerformanceCounter diskCounter = new PerformanceCounter("PhysicalDisk", "% Idle Time", DiskTools.GetSystemDiskName());
+                using PerformanceCounter diskCounter = new PerformanceCounter("PhysicalDisk", "% Idle Time", DiskTools.GetSystemDiskName());
 
                 // Discards the first calculation result (as it is always zero)
                 cpuCounter.NextValue();
@@ -157,9 +157,9 @@ namespace SoldaZa.System
             {
                 try{
 
-                // Returns true without starting a second loop while a live, uncancelled source
-                // exists.
-                if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested)
+                // Returns true without starting a second loop while a live, uncancelled loop
+                // runs; a loop that ended on an exception is started again.
+                if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested && !monitoringTask.IsCompleted)
                 {
                     return true;
                 }
@@ -285,7 +285,7 @@ namespace SoldaZa.System
         [Logging]
         public static bool IsDiskActivityTimeUsageTooHigh()
         {
-            if (GetDiskActivityTimeUsage() > _diskOverloadThreshold)
+            if (GetDiskActivityTimeUsage() >= _diskOverloadThreshold)
             {
                 return true;
             }

@@ -254,9 +254,12 @@ namespace SoldaZa.System
                     if (isSystem)
                     {
                         BusType busType = (BusType) (ushort) disk["BusType"];
+                        // A SATA disk is an SSD when its physical disk reports media type 4 (SSD).
                         if (busType == BusType.BusTypeSata)
                         {
-                            return DiskType.HDD;
+                            using var physicalDiskSearcher = new ManagementObjectSearcher(managementScope, new ObjectQuery("SELECT MediaType FROM MSFT_PhysicalDisk WHERE DeviceId = '" + disk["Number"] + "'"));
+                            using var physicalDisks = physicalDiskSearcher.Get();
+                            return physicalDisks.Cast<ManagementBaseObject>().Any(physicalDisk => (ushort)physicalDisk["MediaType"] == 4) ? DiskType.SSD : DiskType.HDD;
                         }
                         else if (busType == BusType.BusTypeNvme)
                         {

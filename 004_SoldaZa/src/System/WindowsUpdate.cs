@@ -141,6 +141,11 @@ namespace SoldaZa.System
                     var re = new Regex(@"(KB\d+)");
                     foreach (IUpdateHistoryEntry update in AllUpdates)
                     {
+                        // Only installations that succeeded are installed hotfixes.
+                        if (update.Operation != UpdateOperation.uoInstallation || update.ResultCode != OperationResultCode.orcSucceeded)
+                        {
+                            continue;
+                        }
                         HotFix hotfix = new HotFix();
                         var Match = re.Match(update.Title);
                         if (Match.Success)

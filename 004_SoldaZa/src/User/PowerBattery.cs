@@ -184,7 +184,7 @@ namespace SoldaZa.User
         {
             //取得時間字串
             string PeakStartDateTime = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftStartDateValueRegKey, BatteryPeakShiftStartTimeValueRegKey);
-            string PeakEndDateTime = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftEndDateValueRegKey, BatteryPeakShiftNonChargeEndTimeValueRegKey);
+            string PeakEndDateTime = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftEndDateValueRegKey, BatteryPeakShiftEndTimeValueRegKey);
             // Missing registry values mean the window cannot be checked, so it is treated as
             // outside the window.
             if (PeakStartDateTime == string.Empty || PeakEndDateTime == string.Empty)
@@ -370,9 +370,9 @@ namespace SoldaZa.User
                 }
                 else
                 {
-                    // Reads .Value directly. When the capacity is not reported, the nullable
-                    // access throws, and the catch leaves the result at -1.
-                    bat = report.RemainingCapacityInMilliwattHours.Value;
+                    // The remaining capacity as a percent of the full charge. When either is not
+                    // reported, the nullable access throws, and the catch leaves the result at -1.
+                    bat = report.RemainingCapacityInMilliwattHours.Value * 100 / report.FullChargeCapacityInMilliwattHours.Value;
                 }
             }
             catch (Exception) { }

@@ -334,7 +334,7 @@ namespace SoldaZa.User
         [Logging]
         public static bool SetVolumeMute()
         {
-            bool state = false;
+            bool state = true;
             try
             {
                 return SetMasterVolumeMute(state);

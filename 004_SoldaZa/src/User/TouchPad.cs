@@ -56,9 +56,15 @@ namespace SoldaZa.User
             try
             {
                 //判断如果触摸屏状态已经是开启状态，则认为成功
-                if (GetTouchpadState() == state)
+                TouchpadState current = GetTouchpadState();
+                if (current == state)
                 {
                     return true;
+                }
+                // An unknown state is not toggled: the keys could switch an enabled touchpad off.
+                if (current == TouchpadState.Unknown)
+                {
+                    return false;
                 }
 
                 //发送Ctrl+Win+F24组合键，来切换触摸板状态。

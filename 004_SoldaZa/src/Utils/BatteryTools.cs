@@ -63,8 +63,8 @@ namespace SoldaZa.Utils
                 int BatteryCount = 0;
                 try
                 {
-                    ManagementClass win32Battery = new ManagementClass("Win32_Battery");
-                    ManagementObjectCollection batteryInstances = win32Battery.GetInstances();
+                    using ManagementClass win32Battery = new ManagementClass("Win32_Battery");
+                    using ManagementObjectCollection batteryInstances = win32Battery.GetInstances();
                     BatteryCount = batteryInstances.Count;
                 }
                 catch (Exception)
@@ -118,13 +118,12 @@ namespace SoldaZa.Utils
             }
 
             /// <summary>
-            /// Window runs from StartDate StartTime to EndDate NonChargeEndTime, so the end uses
-            /// the non-charge end time, not EndTime.
+            /// Window runs from StartDate StartTime to EndDate EndTime.
             /// </summary>
             public static bool CheckPeakSettingShiftDate()
             {
                 string BatteryPeakShiftSettingStart = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftStartDateValueRegKey, BatteryPeakShiftStartTimeValueRegKey);
-                string BatteryPeakShiftSettingEnd = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftEndDateValueRegKey, BatteryPeakShiftNonChargeEndTimeValueRegKey);
+                string BatteryPeakShiftSettingEnd = GetDateTimeFromReg(BatteryPeakShiftSettingValueRegPath, BatteryPeakShiftEndDateValueRegKey, BatteryPeakShiftEndTimeValueRegKey);
                 // A missing date or time makes the window closed rather than open.
                 if (BatteryPeakShiftSettingStart == string.Empty || BatteryPeakShiftSettingEnd == string.Empty)
                 {

@@ -60,6 +60,10 @@ namespace SoldaZa.Utils
             // access was refused or the read failed.
             int batteryLevel = -1;
             Windows.Devices.Bluetooth.BluetoothLEDevice bluetoothLEDeviceDisplay = await Windows.Devices.Bluetooth.BluetoothLEDevice.FromIdAsync(id);
+            if (bluetoothLEDeviceDisplay == null)
+            {
+                return batteryLevel;
+            }
             // Uncached mode makes the device answer now, so a value cached by the system for a
             // disconnected mouse is not returned.
             var gattServicesResult = await bluetoothLEDeviceDisplay.GetGattServicesAsync(Windows.Devices.Bluetooth.BluetoothCacheMode.Uncached);

@@ -183,25 +183,28 @@ namespace SoldaZa.Utils
         }
 
         /// <summary>
-        /// The lock covers only creation, so two callers cannot start two watchers for one type.
+        /// The lock covers creation and lookup, so two callers cannot start two watchers for one type.
         /// </summary>
         private static List<BluetoothDeviceInfo> GetBluetoothDeviceInfo(BluetoothType blueToothType)
         {
+            DeviceInfo device;
             lock (_CreatLock)
             {
                 if (!DeviceInfos.ContainsKey(blueToothType))
                 {
                     StartWatcher(blueToothType);
                 }
+                device = DeviceInfos[blueToothType];
             }
-            // Read outside the lock; safe since the entry was added before the lock was released.
-            var device = DeviceInfos[blueToothType];
 
-            // Blocks the calling thread until the first enumeration completes; later calls return
-            // at once because the event stays set.
+            // Blocks the calling thread until the first enumeration completes or the watcher
+            // stops; later calls return at once because the event stays set.
             device.WatcherCompletedEvent.WaitOne();
-            // Returns the live list the watcher mutates, not a copy.
-            return device.Info;
+            // Returns a copy taken under the list's lock, as the watcher mutates the list.
+            lock (device.Info)
+            {
+                return device.Info.ToList();
+            }
         }
 
         private static List<MouseInfo> GetMouseInfo(List<BluetoothDeviceInfo> bluetoothDeviceInfos)
@@ -258,7 +261,10 @@ namespace SoldaZa.Utils
                                     Name = deviceInfo.Name,
                                     IconNum = iconNum
                                 };
-                                device.Info.Add(info);
+                                lock (device.Info)
+                                {
+                                    device.Info.Add(info);
+                                }
                             }
 
                         }
@@ -269,10 +275,25 @@ namespace SoldaZa.Utils
             watcher.Removed += (DeviceWatcher sender, DeviceInformationUpdate deviceInfoUpdate) =>
             {
                 // ToList snapshots matches so removal does not modify the list being enumerated.
-                device.Info.Where(d => d.Id == deviceInfoUpdate.Id).ToList().ForEach(d =>
+                lock (device.Info)
                 {
-                    device.Info.Remove(d);
-                });
+                    device.Info.Where(d => d.Id == deviceInfoUpdate.Id).ToList().ForEach(d =>
+                    {
+                        device.Info.Remove(d);
+                    });
+                }
+            };
+
+            // Without an Updated handler the watcher delivers no changes after its first
+            // enumeration.
+            watcher.Updated += (DeviceWatcher sender, DeviceInformationUpdate deviceInfoUpdate) =>
+            {
+            };
+
+            // A watcher that stops or aborts before completing its enumeration releases the waiters.
+            watcher.Stopped += (DeviceWatcher sender, Object obj) =>
+            {
+                device.WatcherCompletedEvent.Set();
             };
 
             watcher.EnumerationCompleted += (DeviceWatcher sender, Object obj) =>

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using static SoldaZa.System.Storage;
 using System.IO;
+using System.Linq;
 using System.Management;
 using Newtonsoft.Json;
 
@@ -56,7 +57,8 @@ namespace SoldaZa.Utils
             ObjectQuery queryDisk = new ObjectQuery("SELECT * FROM MSFT_Disk");
             using (ManagementObjectSearcher objectSearcher = new ManagementObjectSearcher(scopeDisk, queryDisk))
             {
-                foreach (var obj in objectSearcher.Get())
+                using var disks = objectSearcher.Get();
+                foreach (var obj in disks)
                 {
                     // The cast throws if IsSystem is null or missing; the first disk marked as
                     // system decides the result.
@@ -64,11 +66,13 @@ namespace SoldaZa.Utils
                     if (isSystem == true)
                     {
                         SmartInfoTools.BusType busType = (SmartInfoTools.BusType)(ushort)obj["BusType"];
-                        // Types are inferred from the bus alone: SATA counts as HDD and NVMe as
-                        // SSD, so a SATA SSD is reported as HDD.
+                        // NVMe counts as SSD; a SATA disk is an SSD when its physical disk reports
+                        // media type 4 (SSD), else an HDD.
                         if (busType == SmartInfoTools.BusType.BusTypeSata)
                         {
-                            return DiskType.HDD;
+                            using var physicalDiskSearcher = new ManagementObjectSearcher(scopeDisk, new ObjectQuery("SELECT MediaType FROM MSFT_PhysicalDisk WHERE DeviceId = '" + obj["Number"] + "'"));
+                            using var physicalDisks = physicalDiskSearcher.Get();
+                            return physicalDisks.Cast<ManagementBaseObject>().Any(disk => (ushort)disk["MediaType"] == 4) ? DiskType.SSD : DiskType.HDD;
                         }
                         else if (busType == SmartInfoTools.BusType.BusTypeNvme)
                         {

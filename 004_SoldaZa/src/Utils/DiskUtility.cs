@@ -138,7 +138,7 @@ namespace SoldaZa.Utils
                     VolumeSerialNumber = logicalDisk["VolumeSerialNumber"]?.ToString(),
                     TotalSize = Convert.ToUInt64(logicalDisk["Size"] ?? 0UL),
                     FreeSpace = Convert.ToUInt64(logicalDisk["FreeSpace"] ?? 0UL),
-                    IsSystemVolume = driveType == 3
+                    IsSystemVolume = string.Equals(logicalDisk["DeviceID"]?.ToString(), Environment.GetEnvironmentVariable("SystemDrive"), StringComparison.OrdinalIgnoreCase)
                 };
             }
             catch (Exception)

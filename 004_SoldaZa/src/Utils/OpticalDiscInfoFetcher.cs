@@ -33,7 +33,7 @@ namespace SoldaZa.Utils
         private const uint IOCTL_CDROM_GET_CONFIGURATION = 0x00024058;
         private const uint IOCTL_CDROM_READ_TOC = 0x00024000;
         private const uint IOCTL_DVD_READ_KEY = 0x00033084;
-        private const uint IOCTL_DVD_GET_REGION = 0x00033050;
+        private const uint IOCTL_DVD_GET_REGION = 0x00335014;
 
         [StructLayout(LayoutKind.Sequential)]
         private struct STORAGE_PROPERTY_QUERY
@@ -393,7 +393,7 @@ namespace SoldaZa.Utils
                             // then leaves IsWritable and IsRewritable unchanged. These flags
                             // describe the drive's capabilities, not the inserted disc.
                             var capabilities = (ushort[])drive["Capabilities"];
-                            discInfo.IsWritable = capabilities.Contains((ushort)7); // WriteOnce
+                            discInfo.IsWritable = capabilities.Contains((ushort)4); // Supports Writing
                             discInfo.IsRewritable = capabilities.Contains((ushort)8); // RewriteAble
                         }
                     }
@@ -418,7 +418,7 @@ namespace SoldaZa.Utils
             {
                 // 打开驱动器句柄 / Open drive handle
                 IntPtr deviceHandle = CreateFile(
-                    "\\\\.\\" + driveLetter.Replace(":", ""),
+                    "\\\\.\\" + driveLetter,
                     GENERIC_READ,
                     FILE_SHARE_READ | FILE_SHARE_WRITE,
                     IntPtr.Zero,

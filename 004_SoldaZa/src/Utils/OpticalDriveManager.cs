@@ -24,9 +24,10 @@ namespace SoldaZa.Utils
             try
             {
                 // 使用WMI查询CD-ROM驱动器信息 / Use WMI to query CD-ROM drive information
-                var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_CDROMDrive");
+                using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_CDROMDrive");
+                using var collection = searcher.Get();
 
-                foreach (ManagementBaseObject queryObj in searcher.Get())
+                foreach (ManagementBaseObject queryObj in collection)
                 {
                     // ParseManagementObject returns null for an object it cannot read, so that
                     // drive is skipped instead of failing the whole scan.
@@ -69,9 +70,10 @@ namespace SoldaZa.Utils
                 // so the letter stays inside the WQL literal.
                 var escapedDriveLetter = driveLetter.Replace("\\", "\\\\").Replace("'", "\\'");
                 var query = $"SELECT * FROM Win32_CDROMDrive WHERE Drive = '{escapedDriveLetter}'";
-                var searcher = new ManagementObjectSearcher(query);
+                using var searcher = new ManagementObjectSearcher(query);
+                using var collection = searcher.Get();
 
-                foreach (ManagementBaseObject queryObj in searcher.Get())
+                foreach (ManagementBaseObject queryObj in collection)
                 {
                     // Only the first matching drive is returned. Only ManagementException is
                     // rewrapped here; other exceptions reach the caller unchanged.

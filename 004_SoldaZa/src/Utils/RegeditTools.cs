@@ -275,10 +275,17 @@ namespace SoldaZa.Utils
             finally
             {
                 // Any failure, including a missing path, writes -1 under the key. This also
-                // replaces an existing value that is not an int.
+                // replaces an existing value that is not an int. A failed write is dropped, so
+                // the reader does not throw.
                 if (isNeedCreate == true)
                 {
-                    Set(regPath, key, value);
+                    try
+                    {
+                        Set(regPath, key, value);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             return value;
@@ -310,6 +317,11 @@ namespace SoldaZa.Utils
                 for (int i = 2; i < cnt; i++)
                 {
                     RegistryKey nKey = GetSubKey(key, paths[i], create);
+                    // An intermediate key is closed once its subkey is open; the hive root stays.
+                    if (i > 2)
+                    {
+                        key.Dispose();
+                    }
                     if (nKey == null)
                     {
                         return null;

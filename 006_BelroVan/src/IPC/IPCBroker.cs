@@ -128,7 +128,7 @@ namespace BelroVan.IPC
                 // completion source.
                 requestTasks.TryAdd(ipcRequest.MsgId, tcs);
 
-                // If the send fails, the method returns null and the entry stays in requestTasks.
+                // If the send fails, the method returns null; the entry is removed in finally.
                 if (await channel.SendMessageAsync(ipcMsg))
                 {
                     // Waits until the matching response arrives or the token is cancelled; without
@@ -149,6 +149,10 @@ namespace BelroVan.IPC
                 // Any other failure yields a null response, so callers must handle null as well as
                 // ErrorTimeout.
                 Logger.Log(e, "method exception");
+            }
+            finally
+            {
+                requestTasks.TryRemove(ipcRequest.MsgId, out _);
             }
             return response;
         }

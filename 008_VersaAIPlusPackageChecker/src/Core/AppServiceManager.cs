@@ -35,7 +35,16 @@ namespace VersaAIPlusPackageChecker.Core
                 updateService.AppServiceName = appServiceName;
                 updateService.PackageFamilyName = packageFamilyName;
 
-                var openStatus = await OpenAppServiceAsync();
+                AppServiceConnectionStatus openStatus;
+                try
+                {
+                    openStatus = await OpenAppServiceAsync();
+                }
+                catch (System.Exception)
+                {
+                    // A faulted or cancelled open is a failed open.
+                    openStatus = AppServiceConnectionStatus.Unknown;
+                }
                 if (openStatus != AppServiceConnectionStatus.Success)
                 {
                     // Cleared so that a later call tries to open the connection again.
@@ -61,9 +70,8 @@ namespace VersaAIPlusPackageChecker.Core
             Logger.Log(Logger.LogSeverity.Info, $"GetLibraryInstallerPath command response status is {response.Status}");
             if (response.Status == AppServiceResponseStatus.Success)
             {
-                // The reply is indexed directly, so a reply without a "Path" key throws here
-                // instead of being skipped.
-                if (response.Message["Path"] != null)
+                // A reply without a "Path" key is skipped.
+                if (response.Message.ContainsKey("Path") && response.Message["Path"] != null)
                 {
                     string newLibraryPath = response.Message["Path"] as string;
                     if (newLibraryPath != null)
@@ -71,7 +79,8 @@ namespace VersaAIPlusPackageChecker.Core
                         Logger.Log(Logger.LogSeverity.Info, $"VersaAIPlusPackageChecker installerPackagePath: {newLibraryPath}");
                         if (!string.IsNullOrEmpty(newLibraryPath))
                         {
-                            AppVersion newLibraryVersion = new AppVersion(new System.Version(System.Diagnostics.FileVersionInfo.GetVersionInfo(newLibraryPath).FileVersion));
+                            var newLibraryVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(newLibraryPath);
+                            AppVersion newLibraryVersion = new AppVersion(new System.Version(newLibraryVersionInfo.FileMajorPart, newLibraryVersionInfo.FileMinorPart, newLibraryVersionInfo.FileBuildPart, newLibraryVersionInfo.FilePrivatePart));
                             Logger.Log(Logger.LogSeverity.Info, $"newLibraryPath version:{newLibraryVersion}");
 
                             AppVersion oldLibraryVersion = LibraryVersionUtil.GetLibraryVersion();
@@ -114,7 +123,7 @@ namespace VersaAIPlusPackageChecker.Core
             Logger.Log(Logger.LogSeverity.Info, $"ExtractLibraryInstaller command response status is {response.Status}");
             if (response.Status == AppServiceResponseStatus.Success)
             {
-                if (response.Message["Path"] != null)
+                if (response.Message.ContainsKey("Path") && response.Message["Path"] != null)
                 {
                     string installerPath = response.Message["Path"] as string;
                     if (installerPath != null)

@@ -48,6 +48,9 @@ namespace VersaAIPlusBackground.Device
                         RedirectStandardOutput = true
                     };
                     exportAppNaviProcess.Start();
+                    // The redirected output is drained, so a tool that writes much is not blocked.
+                    exportAppNaviProcess.BeginOutputReadLine();
+                    exportAppNaviProcess.BeginErrorReadLine();
                     // Waits with no timeout, so a tool that never exits blocks this call; the file
                     // must be complete before it is read below.
                     exportAppNaviProcess.WaitForExit();

@@ -121,7 +121,7 @@ namespace BelroVan.IPC.NamedPipe
             {
                 PipeSecurity ps = new PipeSecurity();
 
-                PipeAccessRule par = new PipeAccessRule("Everyone"
+                PipeAccessRule par = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null)
                     , PipeAccessRights.ReadWrite
                     , System.Security.AccessControl.AccessControlType.Allow);
 
@@ -138,9 +138,9 @@ namespace BelroVan.IPC.NamedPipe
                     , HandleInheritability.None
                     , (PipeAccessRights)0);
 
-                _pipeStream.BeginWaitForConnection(ConnectCallback, _pipeStream);
-
                 _isPipeSecurityEnable = isPipeSecurityEnable;
+
+                _pipeStream.BeginWaitForConnection(ConnectCallback, _pipeStream);
             }
             catch (Exception e)
             {
@@ -278,7 +278,7 @@ namespace BelroVan.IPC.NamedPipe
 
                 if (IsPipeOwnerValid)
                 {
-                    Process process = Process.GetProcessById(pid);
+                    using Process process = Process.GetProcessById(pid);
                     if (IsRunningAsAdmin)
                     {
                         string path = GetPathToApp(process);
@@ -310,6 +310,7 @@ namespace BelroVan.IPC.NamedPipe
                                 IsSafePipe = true;
                                 break;
                         }
+                        IsSafePipe = IsSafePipe && ValidateSignature(GetPathToApp(process));
                         Logger.Log(Logger.LogSeverity.warn, "Current process is not running as admin: {0}, isSafe:{1}", process.ProcessName, IsSafePipe);
                     }
                 }

@@ -117,6 +117,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
             catch (Exception e)
             {
                 Logger.Log(e, "method excetion");
+                return -1;
             }
             finally
             {
