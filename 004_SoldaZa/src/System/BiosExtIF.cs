@@ -393,8 +393,7 @@ namespace SoldaZa.System
         }
 
         /// <summary>
-        /// Returns false only when the native clear call returns false. An exception still falls
-        /// through to true.
+        /// Returns false when the native clear call returns false or throws.
         /// </summary>
         private static bool ClearPostCodeImpl()
         {
@@ -409,6 +408,7 @@ namespace SoldaZa.System
             }
             catch(Exception e)
             {
+                return result;
             }
             return true;
         }

@@ -140,13 +140,12 @@ namespace SoldaZa.User
                         {
                             if (baseKey != null)
                             {
-                                // The architecture label comes only from the path. Entries under
-                                // the first path are labelled x64, even on a 32-bit OS where they
-                                // are native 32-bit programs.
+                                // The architecture label comes from the path and the OS: entries
+                                // under the first path are x64 on a 64-bit OS, x86 on a 32-bit one.
                                 var softwareInfos = ParseRegistryKey(
                                     baseKey,
                                     "Machine",
-                                    registryPath.Contains("WOW6432Node") ? "x86" : "x64");
+                                    registryPath.Contains("WOW6432Node") || !Environment.Is64BitOperatingSystem ? "x86" : "x64");
 
                                 // The same program can appear under both paths, once per view. No
                                 // de-duplication is done.
