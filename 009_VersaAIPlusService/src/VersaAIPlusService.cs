@@ -359,7 +359,6 @@ namespace VersaAIPlusService
                         {
                             Logger.Log(Logger.LogSeverity.Debug, "core task cancel");
                         }
-
                         else
                         {
                             // Result is read only from a task that ran to completion.
