@@ -20,8 +20,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Compiles an installer.exe that records its arguments in a file beside itself, named
-        /// after it with ".args" added.
+        /// Compiles an installer program that records its arguments in a file beside itself,
+        /// named after it with ".args" added.
         /// </summary>
         public static string BuildInstaller()
         {
