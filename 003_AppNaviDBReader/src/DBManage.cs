@@ -2,7 +2,6 @@ using System;
 using System.Data.OleDb;
 using System.Data;
 using System.IO;
-using System.Windows;
 using System.Collections.Generic;
 
 namespace AppNaviDBReader
@@ -118,7 +117,7 @@ namespace AppNaviDBReader
             {
                 _appList = new List<DBAppInfo>();
 
-                _oleAdapter.SelectCommand.CommandText = string.Format("SELECT * FROM AP");
+                _oleAdapter.SelectCommand.CommandText = "SELECT * FROM AP";
                 _oleAdapter.Fill(ds);
                 if (ds.Tables.Count > 0)
                 {
