@@ -391,7 +391,7 @@ namespace VersaAIPlusBackground.Core
                     GetDeviceInfoResponse response = JsonConverter.FromJson<GetDeviceInfoResponse>(JsonConverter.FromJson<IPCResponse>((Base64Converter.FromBase64(JsonConverter.FromJson<IPCMessage>(Encoding.UTF8.GetString(responsePacket.Body)).Payload))).Payload);
                     infoItems = response.DeviceInfos;
                 }
-                pipeClient.Finalize();
+                pipeClient.Finialize();
                 pipeClient = null;
             }
             catch (Exception ex)
@@ -452,7 +452,7 @@ namespace VersaAIPlusBackground.Core
                 {
                     successfully = true;
                 }
-                pipeClient.Finalize();
+                pipeClient.Finialize();
                 pipeClient = null;
             }
             catch (Exception ex)

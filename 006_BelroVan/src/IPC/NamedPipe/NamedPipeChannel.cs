@@ -83,7 +83,7 @@ namespace BelroVan.IPC.NamedPipe
 
             if (_pipeClient != null)
             {
-                _pipeClient.Finalize();
+                _pipeClient.Finialize();
                 _pipeClient = null;
             }
             this.status = ChannelState.None;

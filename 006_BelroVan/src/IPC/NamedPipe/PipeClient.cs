@@ -22,7 +22,7 @@ namespace BelroVan.IPC.NamedPipe
             return 0;
         }
 
-        public void Finalize()
+        public void Finialize()
         {
             _pipeName = string.Empty;
         }
