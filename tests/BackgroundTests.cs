@@ -45,11 +45,11 @@ namespace Tests
         [Fact]
         public async Task LogXmlSwitchIsSetThenReadAndABadValueFails()
         {
-            Assert.Equal(IPCError.OperationSuccessfulNoAdditionalInformation, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "True")).Error);
+            Assert.Equal(IPCError.NoError, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "True")).Error);
             Assert.Equal("True", (await IpcTests.Request(IPCRequestType.GetLogXmlFileEnabled, "")).Payload);
             await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "False");
             Assert.Equal("False", (await IpcTests.Request(IPCRequestType.GetLogXmlFileEnabled, "")).Payload);
-            Assert.Equal(IPCError.OperationFailedUnspecified, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "yes")).Error);
+            Assert.Equal(IPCError.ErrorUnknown, (await IpcTests.Request(IPCRequestType.SetLogXmlFileEnabled, "yes")).Error);
         }
 
         [Fact]
@@ -106,7 +106,7 @@ namespace Tests
                 var parent = Process.GetCurrentProcess().Id;
                 MachineDescription.Use("{ 'wmi': { 'root\\\\cimv2': { 'Win32_Process': [ { 'ProcessId': " + child.Id + ", 'Name': 'VersaAIPlusChild.exe', 'ParentProcessId': " + parent + " } ] } } }");
                 var request = new CloseChildProcessRequest { ParentProcessId = parent, ChildProcessName = "VersaAIPlusChild" };
-                Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.CloseChildProcess, JsonConverter.ToJson(request))).Error);
+                Assert.Equal(IPCError.NoError, (await IpcTests.Request(IPCRequestType.CloseChildProcess, JsonConverter.ToJson(request))).Error);
                 Assert.True(child.WaitForExit(5000));
             }
         }
@@ -114,13 +114,13 @@ namespace Tests
         [Fact]
         public async Task HelpPageShippedBesideTheProgramIsOpened()
         {
-            Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.OpenLocalHtmlFile, "")).Error);
+            Assert.Equal(IPCError.NoError, (await IpcTests.Request(IPCRequestType.OpenLocalHtmlFile, "")).Error);
         }
 
         private static async Task<object[]> DeviceInfo(params string[] names)
         {
             var response = await IpcTests.Request(IPCRequestType.GetDeviceInfo, JsonConverter.ToJson(new GetDeviceInfoRequest { DeviceInfoNames = names.ToList() }));
-            Assert.Equal(IPCError.Success, response.Error);
+            Assert.Equal(IPCError.NoError, response.Error);
             var items = response.Payload.FromJson<GetDeviceInfoResponse>().DeviceInfos;
             Assert.Equal(names, items.Select(item => item.InfoName));
             return items.Select(item => item.GetValue()).ToArray();
@@ -157,7 +157,7 @@ namespace Tests
         [Fact]
         public async Task EscIsSimulatedAndLockKeysFollowTheDescription()
         {
-            Assert.Equal(IPCError.Success, (await IpcTests.Request(IPCRequestType.SimulatorEsc, "")).Error);
+            Assert.Equal(IPCError.NoError, (await IpcTests.Request(IPCRequestType.SimulatorEsc, "")).Error);
             var names = new[] { "NumLockState", "CapsLockState", "IsScrollLockOn" };
             MachineDescription.Use("{ 'lockKeys': [ 'NumLock' ] }");
             Assert.Equal(new object[] { "ON", "OFF", false }, await DeviceInfo(names));

@@ -65,7 +65,7 @@ namespace Tests
             try
             {
                 var response = await Request(IPCRequestType.GetLibraryInfo, "");
-                Assert.Equal(IPCError.Success, response.Error);
+                Assert.Equal(IPCError.NoError, response.Error);
                 var info = response.Payload.FromJson<GetLibraryInfoResponse>();
                 Assert.True(info.IsInstalled);
                 Assert.Equal("2.1.0.5", info.Version);

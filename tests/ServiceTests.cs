@@ -85,7 +85,7 @@ namespace Tests
             MachineDescription.Use(@"{ 'native': { 'IsConnectedToInternet': true },
                 'wmi': { 'root\\cimv2': { 'Win32_Keyboard': [ { 'Name': 'Keyboard' } ] }, 'root\\wmi': { 'WmiMonitorBrightness': [ { 'CurrentBrightness': 15 } ] } } }");
             var response = Send(IPCRequestType.GetDeviceInfo, new GetDeviceInfoRequest { DeviceInfoNames = { "HasKeyboardDevice", "IsConnectToInternet", "Brightness", "IsBrightnessTooLow", "BLEMouseBatteryLevelInfo", "NoSuchInfo" } });
-            Assert.Equal(IPCError.Success, response.Error);
+            Assert.Equal(IPCError.NoError, response.Error);
             var items = response.Payload.FromJson<GetDeviceInfoResponse>().DeviceInfos.ToDictionary(item => item.InfoName, item => item.GetValue());
             Assert.Equal(new Dictionary<string, object> { ["HasKeyboardDevice"] = true, ["IsConnectToInternet"] = true, ["Brightness"] = 15, ["IsBrightnessTooLow"] = true, ["BLEMouseBatteryLevelInfo"] = 12 }, items);
         }
@@ -93,7 +93,7 @@ namespace Tests
         [Fact]
         public void StartMonitorIsAnsweredSuccess()
         {
-            Assert.Equal(IPCError.Success, Send(IPCRequestType.StartMonitor, "").Error);
+            Assert.Equal(IPCError.NoError, Send(IPCRequestType.StartMonitor, "").Error);
         }
 
         private static bool WaitFor(Func<bool> condition)

@@ -18,13 +18,5 @@ namespace BelroVan.IPC
         ErrorInvalidRequest = 10,
         ErrorLibraryInstallFailed = 11,
         RebootRequired = 12,
-
-        // Names the handlers use for the same outcomes.
-        Success = NoError,
-        OperationSuccessfulNoAdditionalInformation = NoError,
-        UnknownError = ErrorUnknown,
-        OperationFailedUnspecified = ErrorUnknown,
-        GeneralException = ErrorUnknown,
-        InternalError = ErrorUnknown,
     }
 }

@@ -41,7 +41,7 @@ namespace VersaAIPlusService.Broker
         public void StartMonitor()
         {
             // Any monitor that throws leaves the ones after it unstarted; the handler then reports
-            // GeneralException.
+            // ErrorUnknown.
             PerformanceDataMonitor.Instance.Start();
             WindowsUpdateMonitor.Instance.Start();
             DiskMonitor.Instance.Start();
@@ -64,7 +64,7 @@ namespace VersaAIPlusService.Broker
         }
 
         /// <summary>
-        /// Any exception from starting monitors becomes GeneralException in the response rather
+        /// Any exception from starting monitors becomes ErrorUnknown in the response rather
         /// than escaping to the pipe server.
         /// </summary>
         private IPCResponse StartMonitorHandler(LAPPipeServer sender, IPCRequest ipcRequest)
@@ -76,12 +76,12 @@ namespace VersaAIPlusService.Broker
             {
                 StartMonitor();
 
-                response.Error = IPCError.Success;
+                response.Error = IPCError.NoError;
             }
             catch (Exception generalException)
             {
                 Logger.Log(generalException, "method exception");
-                response.Error = IPCError.GeneralException;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             Logger.Log(Logger.LogSeverity.INFO, "method end");
@@ -89,7 +89,7 @@ namespace VersaAIPlusService.Broker
         }
 
         /// <summary>
-        /// A malformed payload or a failed serialization gives GeneralException with no payload; a
+        /// A malformed payload or a failed serialization gives ErrorUnknown with no payload; a
         /// failed single reading only drops that item.
         /// </summary>
         private IPCResponse GetDeviceInfoHandler(LAPPipeServer sender, IPCRequest ipcRequest)
@@ -108,12 +108,12 @@ namespace VersaAIPlusService.Broker
                 getDeviceInfoResponse.DeviceInfos.AddRange(GetDeviceInfoAsync(getDeviceInfoRequest.DeviceInfoNames).GetAwaiter().GetResult());
 
                 response.Payload = JsonConverter.ToJson(getDeviceInfoResponse);
-                response.Error = IPCError.Success;
+                response.Error = IPCError.NoError;
             }
             catch (Exception generalException)
             {
                 Logger.Log(generalException, "method exception");
-                response.Error = IPCError.GeneralException;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             Logger.Log(Logger.LogSeverity.INFO, "method end");

@@ -12,7 +12,7 @@ namespace VersaAIPlusBackground.Core
 {
     /// <summary>
     /// Answers app-information requests arriving over IPC; every handler replies exactly once,
-    /// either with a JSON or text payload and a success code, or with OperationFailedUnspecified.
+    /// either with a JSON or text payload and a success code, or with ErrorUnknown.
     /// </summary>
     public class AppInfoBroker
     {
@@ -71,13 +71,13 @@ namespace VersaAIPlusBackground.Core
                 // The flag travels as bool.ToString(), that is "True" or "False", which is the
                 // form SetLogXmlFileEnabledHandler parses back.
                 response.Payload = LogXmlFileUtil.GetLogXmlFileEnabled().ToString();
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             // Sending sits in its own try so a broken channel does not turn into an unhandled
@@ -104,19 +104,19 @@ namespace VersaAIPlusBackground.Core
             {
                 // bool.Parse accepts only "True" or "False", ignoring case and surrounding
                 // whitespace; null, empty or any other text throws, the setting is left unchanged
-                // and the caller gets OperationFailedUnspecified.
+                // and the caller gets ErrorUnknown.
                 LogXmlFileUtil.SetLogXmlFileEnabled(bool.Parse(ipcRequest.Payload));
                 // The reply carries "True" only after SetLogXmlFileEnabled returned without
                 // throwing; a failure leaves the payload as GenerateResponseForRequest produced
                 // it.
                 response.Payload = true.ToString();
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -147,13 +147,13 @@ namespace VersaAIPlusBackground.Core
                 getLibraryInfoResponse.Version = LibraryHelper.GetLAVIEAIPlusLibraryVersion();
                 response.Payload = JsonConverter.ToJson(getLibraryInfoResponse);
 
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -189,14 +189,14 @@ namespace VersaAIPlusBackground.Core
                     };
                     response.Payload = JsonConverter.ToJson(getAppAvailabilityResponse);
 
-                    response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                    response.Error = IPCError.NoError;
                 }
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -226,13 +226,13 @@ namespace VersaAIPlusBackground.Core
 
                 response.Payload = JsonConverter.ToJson(getInstallStateResponse);
 
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -264,13 +264,13 @@ namespace VersaAIPlusBackground.Core
 
                 response.Payload = JsonConverter.ToJson(getInstallStateResponse);
 
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -300,13 +300,13 @@ namespace VersaAIPlusBackground.Core
 
                 response.Payload = JsonConverter.ToJson(getInstallStateResponse);
 
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try
@@ -330,20 +330,20 @@ namespace VersaAIPlusBackground.Core
             try
             {
                 // A payload that does not deserialize, or deserializes to null, makes the next
-                // line throw and the request fails with OperationFailedUnspecified.
+                // line throw and the request fails with ErrorUnknown.
                 var requestPayload = JsonConverter.FromJson<CloseChildProcessRequest>(ipcRequest.Payload);
 
                 ProcessUtil.CloseChildProcess(requestPayload.ParentProcessId, requestPayload.ChildProcessName);
 
                 // Success here means only that CloseChildProcess returned without throwing; no
                 // payload is attached to this reply.
-                response.Error = IPCError.OperationSuccessfulNoAdditionalInformation;
+                response.Error = IPCError.NoError;
             }
             catch (Exception e)
             {
                 Logger.Log(e, "method exception");
 
-                response.Error = IPCError.OperationFailedUnspecified;
+                response.Error = IPCError.ErrorUnknown;
             }
 
             try

@@ -187,12 +187,12 @@ namespace VersaAIPlusBackground.Core
                         response.DeviceInfos.AddRange(await GetDeviceInfoAsync(requestPayload.DeviceInfoNames));
                     }
                     ipcResponse.Payload = JsonConverter.ToJson(response);
-                    ipcResponse.Error = IPCError.Success;
+                    ipcResponse.Error = IPCError.NoError;
                 }
                 catch (Exception ex)
                 {
                     Logger.Log(ex, "method exception");
-                    ipcResponse.Error = IPCError.UnknownError;
+                    ipcResponse.Error = IPCError.ErrorUnknown;
                 }
                 await IPCBroker.Instance.SendResponseAsync(channel, ipcResponse);
             }
@@ -229,12 +229,12 @@ namespace VersaAIPlusBackground.Core
                     }
 
                     ipcResponse.Payload = JsonConverter.ToJson(response);
-                    ipcResponse.Error = IPCError.Success;
+                    ipcResponse.Error = IPCError.NoError;
                 }
                 catch (Exception ex)
                 {
                     Logger.Log(ex, "method exception");
-                    ipcResponse.Error = IPCError.UnknownError;
+                    ipcResponse.Error = IPCError.ErrorUnknown;
                 }
                 await IPCBroker.Instance.SendResponseAsync(channel, ipcResponse);
             }

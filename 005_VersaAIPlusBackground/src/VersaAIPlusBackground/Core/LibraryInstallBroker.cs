@@ -41,8 +41,8 @@ namespace VersaAIPlusBackground.Core
             Logger.Log(Logger.LogSeverity.Debug, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
-            // Preset to InternalError; every path below overwrites it before the reply is sent.
-            response.Error = IPCError.InternalError;
+            // Preset to ErrorUnknown; every path below overwrites it before the reply is sent.
+            response.Error = IPCError.ErrorUnknown;
 
             try
             {
@@ -89,7 +89,7 @@ namespace VersaAIPlusBackground.Core
                     }
                     else
                     {
-                        response.Error = IPCError.Success;
+                        response.Error = IPCError.NoError;
                     }
                 }
                 else
@@ -102,7 +102,7 @@ namespace VersaAIPlusBackground.Core
             catch (Exception e)
             {
                 // Any failure, including copy, parse or start errors, is reported as
-                // RebootRequired rather than InternalError.
+                // RebootRequired rather than ErrorUnknown.
                 response.Error = IPCError.RebootRequired;
                 Logger.Log(e, "LibraryInstallBroke.LibraryInstallHandle exception");
             }

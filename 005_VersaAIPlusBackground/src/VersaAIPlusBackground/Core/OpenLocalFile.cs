@@ -38,18 +38,18 @@ namespace VersaAIPlusBackground.Core
 
             try
             {
-                // A failure to open the page is reported as InternalError, and the reply is still
+                // A failure to open the page is reported as ErrorUnknown, and the reply is still
                 // sent below.
                 try
                 {
                     OpenLocalFileHelper.OpenLocalHtmlFile();
                     response.Payload = JsonConverter.ToJson("Success");
-                    response.Error = IPCError.Success;
+                    response.Error = IPCError.NoError;
                 }
                 catch (Exception e)
                 {
                     Logger.Log(e, "method exception");
-                    response.Error = IPCError.InternalError;
+                    response.Error = IPCError.ErrorUnknown;
                 }
 
                 await IPCBroker.Instance.SendResponseAsync(channel, response);

@@ -44,12 +44,12 @@ namespace VersaAIPlusBackground.Core
                     // its ToString text, "True" or "False".
                     var result = ProcessUtils.IsProcessExistsByName(ipcRequest.Payload);
                     response.Payload = result.ToString();
-                    response.Error = IPCError.Success;
+                    response.Error = IPCError.NoError;
                 }
                 catch (Exception e)
                 {
                     Logger.Log(e, "method exception");
-                    response.Error = IPCError.InternalError;
+                    response.Error = IPCError.ErrorUnknown;
                 }
 
                 await IPCBroker.Instance.SendResponseAsync(channel, response);
