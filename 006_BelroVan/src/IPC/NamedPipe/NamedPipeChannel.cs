@@ -1,8 +1,6 @@
 using System;
 using System.Text;
-using System.IO.Pipes;
 using System.Threading.Tasks;
-using System.Security.Principal;
 using System.Security.AccessControl;
 using VersaAIPlusLog;
 

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace BelroVan.IPC.NamedPipe
 {
     public class Utils
