@@ -106,7 +106,6 @@ namespace VersaAIPlusLibraryChecker
             processId = -1;
             try
             {
-                var startupPath = Directory.GetCurrentDirectory();
                 string strPath = Path.Combine(AppInfo.LibraryInstallPath, "VersaAIPlusPackageChecker.exe");
                 return ProcessLauncher.LaunchProcessInUserSession(SessionHelper.GetActiveConsoleSessionId(), strPath, cmdLine,
                     false, out processId);

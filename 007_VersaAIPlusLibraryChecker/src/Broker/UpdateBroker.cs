@@ -4,7 +4,6 @@ using BelroVan.Util;
 using VersaAIPlusLibraryChecker.Utils;
 using BelroVan.IPC.Protocol.Update;
 using System.Threading;
-using System.Resources;
 using System;
 
 namespace VersaAIPlusLibraryChecker.Broker
