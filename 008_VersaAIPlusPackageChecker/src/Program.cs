@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using BelroVan.IPC;
-using BelroVan.IPC.Protocol.Update;
 using BelroVan.IPC.NamedPipe;
 using BelroVan.Defines;
 using BelroVan.Util;
@@ -30,7 +29,7 @@ namespace VersaAIPlusPackageChecker
                 LogIdentifier = "VersaAIPlusPackageChecker",
                 FileNameEnding = null,
                 FileSizeRollOverKb = 5 * 1024,
-                ApplicationDataPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Fabrikam\AICM")
+                ApplicationDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Fabrikam\AICM")
             });
 
             Logger.Log(Logger.LogSeverity.Info, "VersaAIPlusPackageChecker begin");

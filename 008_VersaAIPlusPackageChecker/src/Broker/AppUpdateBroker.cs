@@ -27,7 +27,7 @@ namespace VersaAIPlusPackageChecker.Broker
 
             try
             {
-                // The payload goes as JSON inside an IPCEvent of type LibrarySilentInstall,
+                // The payload goes as JSON inside an IPCEvent of type LibrarySilentUpgrade,
                 // addressed to the library checker ID.
                 var dataJson = JsonConverter.ToJson(new LibrarySilentInstallEvent()
                 {

@@ -2,7 +2,6 @@ using Windows.ApplicationModel.AppService;
 using VersaAIPlusLog;
 
 using BelroVan.Util;
-using BelroVan.Common;
 using System.Threading.Tasks;
 using Windows.Foundation.Collections;
 
