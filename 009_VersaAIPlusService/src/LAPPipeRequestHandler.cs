@@ -1,4 +1,3 @@
-using BelroVan;
 using BelroVan.IPC;
 
 namespace VersaAIPlusService

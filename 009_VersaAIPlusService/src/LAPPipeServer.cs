@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using BelroVan;
 using BelroVan.IPC.NamedPipe;
 using BelroVan.Util;
 using BelroVan.IPC;

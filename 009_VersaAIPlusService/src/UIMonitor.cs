@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using BelroVan.Defines;
 using static VersaAIPlusLog.Logger;
 using MonitorLog = VersaAIPlusLog.Logger;
 
@@ -38,7 +39,7 @@ namespace VersaAIPlusService
             {
                 // Matches by process name without extension; any process under that name counts as
                 // the UI.
-                int processCount = Process.GetProcessesByName("VersaAIPlusUWP").Count();
+                int processCount = Process.GetProcessesByName(AppInfo.UWPProcessName).Count();
                 // Fires on every pass while no process is found, so handlers may see repeated
                 // events until the monitor is stopped.
                 if (processCount == 0)

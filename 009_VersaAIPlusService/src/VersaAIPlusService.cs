@@ -7,9 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using VersaAIPlusLog;
-using BelroVan.IPC;
 using VersaAIPlusService.Broker;
-using BelroVan.IPC.NamedPipe;
 using System.Timers;
 using VersaAIPlusService.Util;
 using BelroVan.Defines;
@@ -71,7 +69,7 @@ namespace VersaAIPlusService
             FlagChecker.Instance.VerifyStartupLogFlags();
             
             // Monitoring starts here only if the UI process is already running at service start.
-            int uwpPrcCnt = Process.GetProcessesByName("VersaAIPlusUWP").Count();
+            int uwpPrcCnt = Process.GetProcessesByName(AppInfo.UWPProcessName).Count();
             if (uwpPrcCnt > 0)
             {
                 Logger.Log(Logger.LogSeverity.Debug, "UI exited");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BelroVan;
 using BelroVan.Common;
 using BelroVan.IPC;
 using BelroVan.IPC.Protocol.DeviceInfo;

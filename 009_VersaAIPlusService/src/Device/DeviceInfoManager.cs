@@ -93,7 +93,7 @@ namespace VersaAIPlusService.Device
         public uint? GetWlanSignalQuality()
         {
             var qualities = Network.GetWlanSignalQuality();
-            return qualities.Count > 0 ? qualities[0] : (uint?)null;
+            return qualities.Count > 0 ? qualities[0] : null;
         }
 
         public bool IsPoorWlanSignal()
@@ -124,14 +124,14 @@ namespace VersaAIPlusService.Device
             using (var searcher = new ManagementObjectSearcher(@"root\WMI", "SELECT CurrentBrightness FROM WmiMonitorBrightness"))
             {
                 var monitor = searcher.Get().Cast<ManagementBaseObject>().FirstOrDefault();
-                return monitor == null ? (int?)null : System.Convert.ToInt32(monitor["CurrentBrightness"]);
+                return monitor == null ? null : System.Convert.ToInt32(monitor["CurrentBrightness"]);
             }
         }
 
         public bool? IsBrightnessTooLow()
         {
             var brightness = GetBrightness();
-            return brightness.HasValue ? brightness.Value < BrightnessLowerThreshold : (bool?)null;
+            return brightness.HasValue ? brightness.Value < BrightnessLowerThreshold : null;
         }
 
         public bool HasCATERR()
