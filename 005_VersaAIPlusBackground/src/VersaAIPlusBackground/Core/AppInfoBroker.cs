@@ -1,8 +1,6 @@
 using System;
-using System.Management;
 using Microsoft.Win32;
 using VersaAIPlusBackground.Utils;
-using BelroVan;
 using BelroVan.IPC;
 using BelroVan.IPC.Protocol.AppInfo;
 using BelroVan.Util;

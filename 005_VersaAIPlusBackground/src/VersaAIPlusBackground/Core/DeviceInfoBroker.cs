@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using BelroVan;
 using BelroVan.Common;
 using BelroVan.IPC;
 using BelroVan.IPC.NamedPipe;
@@ -12,7 +10,6 @@ using BelroVan.Util;
 using BelroVan.Defines;
 using VersaAIPlusBackground.Device;
 using VersaAIPlusBackground.Test;
-using VersaAIPlusBackground.Utils;
 using VersaAIPlusLog;
 
 namespace VersaAIPlusBackground.Core

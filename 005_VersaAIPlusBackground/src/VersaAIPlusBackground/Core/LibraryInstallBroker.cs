@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using VersaAIPlusBackground.Utils;
-using BelroVan;
 using BelroVan.IPC;
 using VersaAIPlusLog;
 using Windows.Storage;

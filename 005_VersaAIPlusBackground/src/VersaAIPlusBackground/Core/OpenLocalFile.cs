@@ -1,6 +1,5 @@
 using System;
 using VersaAIPlusBackground.Utils;
-using BelroVan;
 using BelroVan.IPC;
 using BelroVan.Util;
 using VersaAIPlusLog;

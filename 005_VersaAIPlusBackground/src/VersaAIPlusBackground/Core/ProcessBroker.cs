@@ -1,5 +1,4 @@
 using System;
-using BelroVan;
 using BelroVan.IPC;
 using BelroVan.Util;
 using VersaAIPlusLog;

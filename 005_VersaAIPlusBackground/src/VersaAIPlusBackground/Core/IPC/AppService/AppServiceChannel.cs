@@ -7,7 +7,6 @@ using Windows.Foundation.Collections;
 using BelroVan.Util;
 using BelroVan.IPC;
 using BelroVan.IPC.AppService;
-using VersaAIPlusLog;
 using Logger = VersaAIPlusLog.Logger;
 using BelroVan.Defines;
 using VersaAIPlusBackground.Utils;
