@@ -21,7 +21,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
     {
         public static AppServiceChannel Instance { get; } = new AppServiceChannel();
 
-        private bool appSerciceConnecting = false;
+        private bool appServiceConnecting = false;
         private AppServiceConnection appServiceConnection;
 
         public bool IsChannelReady { get; private set; } = false;
@@ -70,7 +70,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
                 return -1;
             }
 
-            if (appSerciceConnecting)
+            if (appServiceConnecting)
             {
                 Logger.Log(Logger.LogSeverity.Info, "app sercice connecting, return");
                 return -2;
@@ -78,7 +78,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
 
             try
             {
-                appSerciceConnecting = true;
+                appServiceConnecting = true;
                 // Started before connecting so the watchdog still fires if OpenAsync never
                 // succeeds.
                 HandleAppServiceNotConnected();
@@ -99,8 +99,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
                 // unconnected loop.
                 while (status != AppServiceConnectionStatus.Success)
                 {
-                    var result = await this.appServiceConnection.OpenAsync();
-                    status = result;
+                    status = await this.appServiceConnection.OpenAsync();
                     Logger.Log(Logger.LogSeverity.Info, $"connect status: {status}");
 
                     if (status != AppServiceConnectionStatus.Success)
@@ -122,7 +121,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
             {
                 // Cleared on success and on exception, so a failed attempt does not block later
                 // calls.
-                appSerciceConnecting = false;
+                appServiceConnecting = false;
             }
             return 0;
         }
@@ -132,7 +131,7 @@ namespace VersaAIPlusBackground.Core.IPC.AppService
             Logger.Log(Logger.LogSeverity.Info, "App service finialize");
             // Skips disposal during a connect attempt so the loop is not left holding a disposed
             // connection.
-            if (appSerciceConnecting)
+            if (appServiceConnecting)
             {
                 Logger.Log(Logger.LogSeverity.Info, "app sercice connecting, return");
                 return;
