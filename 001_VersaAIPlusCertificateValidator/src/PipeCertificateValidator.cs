@@ -10,9 +10,9 @@ namespace VersaAIPlusCertificateValidator
 
         public bool AssertDigitalSignatureIsValid(string filePath)
         {
-            // Only TrustStatus.VALID yields true; every other trust status returned for the file
+            // Only TrustStatus.Trusted yields true; every other trust status returned for the file
             // yields false.
-            return FileValidator.GetTrustStatus(filePath) == TrustStatus.VALID;
+            return FileValidator.GetTrustStatus(filePath) == TrustStatus.Trusted;
         }
     }
 }

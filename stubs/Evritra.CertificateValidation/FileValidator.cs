@@ -14,7 +14,6 @@ namespace Evritra.CertificateValidation
         NotSigned,
         Untrusted,
         Trusted,
-        VALID = Trusted,
     }
 
     public static class FileValidator
