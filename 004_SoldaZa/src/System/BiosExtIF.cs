@@ -217,7 +217,7 @@ namespace SoldaZa.System
                     }
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 
             }
@@ -244,7 +244,7 @@ namespace SoldaZa.System
                     }
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
             }
             return result;
@@ -294,7 +294,7 @@ namespace SoldaZa.System
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return result;
@@ -311,7 +311,7 @@ namespace SoldaZa.System
                 uint retOut = InitialValue_;
                 result  =  BrtcLoadDefaults(out retOut);
             }
-            catch(Exception e)
+            catch(Exception)
             {
             }
             return result;
@@ -325,7 +325,7 @@ namespace SoldaZa.System
                 uint retOut = InitialValue_;
                 result  =  EcfcCufOffBattery(out retOut);
             }
-            catch(Exception e)
+            catch(Exception)
             {
             }
             return result;
@@ -364,7 +364,7 @@ namespace SoldaZa.System
                 }
                 return ShutdownType.Forced;
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return ShutdownType.Normal;
@@ -386,7 +386,7 @@ namespace SoldaZa.System
                     ClearPostCode();
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
             }
             return result;
@@ -406,7 +406,7 @@ namespace SoldaZa.System
                     return result;
                 }
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return result;
             }
@@ -431,7 +431,7 @@ namespace SoldaZa.System
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return result;
@@ -493,7 +493,7 @@ namespace SoldaZa.System
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             return result;

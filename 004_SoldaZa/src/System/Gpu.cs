@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Management;
 using System.Text;
 using SoldaZa.Utils;
 

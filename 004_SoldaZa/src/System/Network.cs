@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using SoldaZa.Utils;
 using Windows.Devices.Radios;

@@ -1,7 +1,6 @@
 using SoldaZa.Utils;
 using System;
 using System.Collections.Generic;
-using System.Management;
 
 namespace SoldaZa.System
 {

@@ -273,7 +273,7 @@ namespace SoldaZa.System
                 // The counter reports idle time, so busy time is 100 minus the average idle; e.g.
                 // idle readings averaging 37.5 give 62.5. An empty queue makes Average throw,
                 // which leaves the result at 0.
-                diskActivityTimeUsage = (float)Math.Round(Convert.ToDouble(100.0f - diskQueue.Average()), 2);
+                diskActivityTimeUsage = (float)Math.Round(100.0f - diskQueue.Average(), 2);
             }
             catch
             {

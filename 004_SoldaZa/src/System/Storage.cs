@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using SoldaZa.Utils;
-using Microsoft.Win32;
 using Newtonsoft.Json;
 
 namespace SoldaZa.System
@@ -354,7 +353,7 @@ namespace SoldaZa.System
                 // The WMI value is boxed as ushort, so it has to be unboxed to ushort before it
                 // can be converted. Casting straight to BusType or to int would throw
                 // InvalidCastException.
-                var busType = (BusType) ((int) (ushort) disk["BusType"]);
+                var busType = (BusType) (ushort) disk["BusType"];
                 // If DeviceId does not parse, deviceId is 0, so the SMART reader is then pointed
                 // at disk 0.
                 int.TryParse((string) disk["DeviceId"], out var deviceId);
@@ -704,22 +703,22 @@ namespace SoldaZa.System
             /// <summary>
             /// 磁盘设备ID（如 \\.\PHYSICALDRIVE1）
             /// </summary>
-            public string? DeviceId { get; internal set; }
+            public string DeviceId { get; internal set; }
 
             /// <summary>
             /// 即插即用设备ID（物理硬件唯一标识）
             /// </summary>
-            public string? PnpDeviceId { get; internal set; }
+            public string PnpDeviceId { get; internal set; }
 
             /// <summary>
             /// 制造商
             /// </summary>
-            public string? Manufacturer { get; internal set; }
+            public string Manufacturer { get; internal set; }
 
             /// <summary>
             /// 设备型号
             /// </summary>
-            public string? Model { get; internal set; }
+            public string Model { get; internal set; }
 
             /// <summary>
             /// 磁盘总容量（字节）
@@ -748,12 +747,12 @@ namespace SoldaZa.System
             /// <summary>
             /// 盘符（如 "D:"）
             /// </summary>
-            public string? DriveLetter { get; internal set; }
+            public string DriveLetter { get; internal set; }
 
             /// <summary>
             /// 文件系统类型（如 NTFS/FAT32）
             /// </summary>
-            public string? FileSystem { get; internal set; }
+            public string FileSystem { get; internal set; }
 
             /// <summary>
             /// 总容量（字节）
@@ -773,12 +772,12 @@ namespace SoldaZa.System
             /// <summary>
             /// 卷标（用户自定义名称）
             /// </summary>
-            public string? VolumeLabel { get; internal set; }
+            public string VolumeLabel { get; internal set; }
 
             /// <summary>
             /// 卷序列号（用于唯一标识的十六进制字符串）
             /// </summary>
-            public string? VolumeSerialNumber { get; internal set; }
+            public string VolumeSerialNumber { get; internal set; }
 
             /// <summary>
             /// 是否系统卷（如C盘）

@@ -1,12 +1,4 @@
-using System.Security.Cryptography;
 using SoldaZa.Utils;
-
-using System.Management;
-using System.Windows.Forms;
-using System.Drawing.Printing;
-using System.Net.NetworkInformation;
-using System.Security.Policy;
-using System.Drawing.Imaging;
 
 namespace SoldaZa.System
 {

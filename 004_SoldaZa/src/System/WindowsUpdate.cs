@@ -1,12 +1,10 @@
 using System;
-using System.Management;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using WUApiLib;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using SoldaZa.Utils;
 
 
 

@@ -2,7 +2,6 @@ using SoldaZa.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Collections;
 using System.IO;
 
 namespace SoldaZa.User

@@ -1,7 +1,6 @@
 using SoldaZa.Utils;
 using System;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using System.IO;
 
 namespace SoldaZa.User

@@ -1,7 +1,6 @@
 using SoldaZa.Utils;
 using System;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace SoldaZa.User
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Windows.Devices.Enumeration;
 
 
 namespace SoldaZa.Utils
@@ -70,7 +69,6 @@ namespace SoldaZa.Utils
             if (gattServicesResult.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success)
             {
                 var services = gattServicesResult.Services;
-                int count = services.Count;
 
                 // Every service is checked, so if a device exposes more than one Battery service,
                 // the last one read successfully sets the result.
@@ -179,7 +177,7 @@ namespace SoldaZa.Utils
             byte[] bytes = uuid.ToByteArray();  // Retrieve a little-endian byte representation of the GUID.
             // Little-endian bytes rebuilt as a ushort: the Battery service 0000180F-... gives
             // bytes 0x0F,0x18 and so 0x180F.
-            ushort shortUuid = (ushort)(bytes[0] | (((ushort)bytes[1]) << 8));
+            ushort shortUuid = (ushort)(bytes[0] | (bytes[1] << 8));
             return shortUuid;
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Windows.Devices;
 using Windows.Devices.Radios;
 using Windows.Devices.Bluetooth;
 

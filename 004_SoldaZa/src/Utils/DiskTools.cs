@@ -4,7 +4,6 @@ using static SoldaZa.System.Storage;
 using System.IO;
 using System.Linq;
 using System.Management;
-using Newtonsoft.Json;
 
 namespace SoldaZa.Utils
 {

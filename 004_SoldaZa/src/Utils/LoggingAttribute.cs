@@ -1,6 +1,5 @@
 using AOP;
 using System.Diagnostics;
-using System.Reflection;
 
 namespace SoldaZa.Utils
 {

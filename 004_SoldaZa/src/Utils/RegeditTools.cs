@@ -1,4 +1,3 @@
-using AOP;
 using Microsoft.Win32;
 using System;
 

@@ -19,7 +19,7 @@ namespace SoldaZa.Utils
                     float current = global::System.Convert.ToSingle(obj["CurrentTemperature"].ToString());
                     // WMI reports tenths of a kelvin. For example, 3032 becomes (3032 - 2732) / 10
                     // = 30.0 °C.
-                    current = (current - 2732) / (float)10.0;
+                    current = (current - 2732) / 10.0f;
                     var name = obj["InstanceName"].ToString();
                     output.Add(name, current);
                 }
