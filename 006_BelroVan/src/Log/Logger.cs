@@ -14,9 +14,6 @@ namespace VersaAIPlusLog
         {
             Debug,
             Info,
-            Informational,
-            INFO,
-            info,
             warn,
             error,
             Exp

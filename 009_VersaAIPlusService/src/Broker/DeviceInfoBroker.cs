@@ -68,7 +68,7 @@ namespace VersaAIPlusService.Broker
         /// </summary>
         private IPCResponse StartMonitorHandler(LAPPipeServer sender, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.INFO, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             IPCResponse response = IPCResponse.GenerateResponseForRequest(ipcRequest);
             try
@@ -83,7 +83,7 @@ namespace VersaAIPlusService.Broker
                 response.Error = IPCError.ErrorUnknown;
             }
 
-            Logger.Log(Logger.LogSeverity.INFO, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
             return response;
         }
 
@@ -93,7 +93,7 @@ namespace VersaAIPlusService.Broker
         /// </summary>
         private IPCResponse GetDeviceInfoHandler(LAPPipeServer sender, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.INFO, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             IPCResponse response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -115,7 +115,7 @@ namespace VersaAIPlusService.Broker
                 response.Error = IPCError.ErrorUnknown;
             }
 
-            Logger.Log(Logger.LogSeverity.INFO, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
             return response;
         }
 
@@ -138,10 +138,10 @@ namespace VersaAIPlusService.Broker
                     {
                         try
                         {
-                            Logger.Log(Logger.LogSeverity.INFO, $"get device info:{name} begin");
+                            Logger.Log(Logger.LogSeverity.Info, $"get device info:{name} begin");
                             object value = getInfoApiSync();
                             // The value is written to the log through its ToString.
-                            Logger.Log(Logger.LogSeverity.INFO, $"get device info:{name} end, value:{value}");
+                            Logger.Log(Logger.LogSeverity.Info, $"get device info:{name} end, value:{value}");
                             if (value != null)
                             {
                                 // The item's type is taken from the runtime value, not from the
@@ -161,11 +161,11 @@ namespace VersaAIPlusService.Broker
                     {
                         try
                         {
-                            Logger.Log(Logger.LogSeverity.INFO, $"get device info:{name} begin");
+                            Logger.Log(Logger.LogSeverity.Info, $"get device info:{name} begin");
                             // Async readers are awaited one at a time, so the total wait is the
                             // sum of their durations.
                             object value = await getInfoApiAsync();
-                            Logger.Log(Logger.LogSeverity.INFO, $"get device info:{name} end, value:{value}");
+                            Logger.Log(Logger.LogSeverity.Info, $"get device info:{name} end, value:{value}");
                             if (value != null)
                             {
                                 DeviceInfoItem item = new DeviceInfoItem(name, value, value.GetType());

@@ -60,7 +60,7 @@ namespace VersaAIPlusBackground.Core
         /// </summary>
         private async void GetLogXmlFileEnabledHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -89,12 +89,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void SetLogXmlFileEnabledHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -126,12 +126,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void GetLibraryInfoHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -163,12 +163,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void GetAppAvailabilityHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -206,12 +206,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void GetDranovioSupportInstallStateHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -242,12 +242,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void GetPCSettingTool2InstallStateHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -280,12 +280,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void GetPCSettingTool3InstallStateHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -316,12 +316,12 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
 
         private async void CloseChildProcessHandler(IIPCChannel channel, IPCRequest ipcRequest)
         {
-            Logger.Log(Logger.LogSeverity.Informational, "method begin");
+            Logger.Log(Logger.LogSeverity.Info, "method begin");
 
             var response = IPCResponse.GenerateResponseForRequest(ipcRequest);
 
@@ -353,7 +353,7 @@ namespace VersaAIPlusBackground.Core
                 Logger.Log(e, "method exception");
             }
 
-            Logger.Log(Logger.LogSeverity.Informational, "method end");
+            Logger.Log(Logger.LogSeverity.Info, "method end");
         }
     }
 }

@@ -321,7 +321,7 @@ namespace BelroVan.IPC.NamedPipe
             }
             catch (Exception e)
             {
-                Logger.Log(Logger.LogSeverity.info, "ValidateConnectedProcess has exception: {0}", e.Message);
+                Logger.Log(Logger.LogSeverity.Info, "ValidateConnectedProcess has exception: {0}", e.Message);
             }
 
             return IsSafePipe;
