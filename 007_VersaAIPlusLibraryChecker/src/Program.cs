@@ -72,15 +72,15 @@ namespace VersaAIPlusLibraryChecker
                     ProcessHelper.WaitForExitAsync(process, cancellationTokenSource.Token).GetAwaiter().GetResult();
                 }
             }
-            catch (TaskCanceledException tokenEx)
+            catch (TaskCanceledException)
             {
-                Logger.Log(Logger.LogSeverity.Info, $"task cancelled");
+                Logger.Log(Logger.LogSeverity.Info, "task cancelled");
                 _exitSignal.WaitOne();
                 ProcessExit(true);
             }
-            catch (OperationCanceledException cancelEx)
+            catch (OperationCanceledException)
             {
-                Logger.Log(Logger.LogSeverity.Info, $"task cancelled");
+                Logger.Log(Logger.LogSeverity.Info, "task cancelled");
                 _exitSignal.WaitOne();
                 ProcessExit(true);
             }
