@@ -16,7 +16,7 @@ namespace SoldaZa.System
         /// The path starts with a hive name and a leading backslash; it is read by
         /// RegeditTools.GetInt.
         /// </summary>
-        private static readonly string MousePowerCriticalValueRegPath = $@"\HKEY_CURRENT_USER\SOFTWARE\NEC\DranovioSupportHost\MOUSE";
+        private static readonly string MousePowerCriticalValueRegPath = @"\HKEY_CURRENT_USER\SOFTWARE\NEC\DranovioSupportHost\MOUSE";
         private static readonly string MousePowerCriticalValueRegKey = "LowBatteryThreshold";
         /// <summary>
         /// Set once the registry has been read, so the value is loaded at most once per process,

@@ -18,7 +18,7 @@ namespace SoldaZa.System
             Unknown = -1,
         }
         // Registry keys
-        private static readonly string FastStartupStateRegPath = $"\\HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Power";
+        private static readonly string FastStartupStateRegPath = "\\HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Power";
         private static readonly string FastStartupStateRegKey = "HiberbootEnabled";
 
         /// <summary>
