@@ -94,7 +94,7 @@ namespace VersaAIPlusPackageChecker.Core
             }
             else
             {
-                Logger.Log(Logger.LogSeverity.Info, $"GetLibraryInstallerPath command response failed");
+                Logger.Log(Logger.LogSeverity.Info, "GetLibraryInstallerPath command response failed");
             }
 
             // Stops before extraction, so the companion app is only asked to extract when a newer
@@ -134,7 +134,7 @@ namespace VersaAIPlusPackageChecker.Core
             }
             else
             {
-                Logger.Log(Logger.LogSeverity.Info, $"ExtractLibraryInstaller command response failed");
+                Logger.Log(Logger.LogSeverity.Info, "ExtractLibraryInstaller command response failed");
             }
 
             updateService.Dispose();
