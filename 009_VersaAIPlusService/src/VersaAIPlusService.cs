@@ -284,7 +284,7 @@ namespace VersaAIPlusService
 
             if (!FlagChecker.Instance.IsOOBECompletedFileExisted())
             {
-                Logger.Log(Logger.LogSeverity.Debug, $"oobe_completed_file_path not existed");
+                Logger.Log(Logger.LogSeverity.Debug, "oobe_completed_file_path not existed");
 
                 bool isOOBECompleted = OOBEHelper.IsOobeCompleted();
                 Logger.Log(Logger.LogSeverity.Debug, $"OOBE completed is {isOOBECompleted}");
